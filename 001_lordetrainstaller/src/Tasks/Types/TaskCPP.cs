@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using System.Xml;
+
+namespace lordetra.installer.Tasks.Types
+{
+    class TaskCPP : TaskType
+    {
+        public override string ID => "cpp";
+
+        public override List<InstallTask> Create(XmlElement element, string root)
+        {
+            return new List<InstallTask>() { new TaskInstallCPP(element)  };
+        }
+    }
+}

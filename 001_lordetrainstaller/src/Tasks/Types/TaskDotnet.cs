@@ -1,0 +1,15 @@
+using System.Collections.Generic;
+using System.Xml;
+
+namespace lordetra.installer.Tasks.Types
+{
+    class TaskDotnet : TaskType
+    {
+        public override string ID => "dotnet";
+
+        public override List<InstallTask> Create(XmlElement element, string root)
+        {
+            return new List<InstallTask>();  
+        }
+    }
+}

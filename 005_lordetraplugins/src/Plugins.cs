@@ -1,0 +1,232 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Metadata;
+
+namespace lordetra.plugins
+{
+    public static class Plugins
+    {
+        public static bool Debug { get; set; } = false;
+
+        public static List<object> FindPlugins(Type def, string prefix = "lordetra.")
+        {
+            List<object> result = new List<object>();
+            foreach (var item in AppDomain.CurrentDomain.GetAssemblies().Cast<Assembly>().Where(assi => assi.FullName.StartsWith(prefix)))
+                result.AddRange(FindPlugins(def, item));
+            return result;
+        }
+
+        public static List<T> FindPlugins<T>(Func<Assembly, bool> selector)
+        {
+            List<T> result = new List<T>();
+            foreach (var item in AppDomain.CurrentDomain.GetAssemblies().Cast<Assembly>().Where(assi => selector.Invoke(assi)))
+                result.AddRange(FindPlugins<T>(item));
+            return result;
+        }
+
+        public static List<T> FindPlugins<T>(string prefix = "lordetra.")
+        {
+            List<T> result = new List<T>();
+            foreach (var i in FindPlugins(typeof(T), prefix))
+                result.Add((T)i);
+            return result;
+        }
+
+        public static List<T> FindPlugins<T>(Assembly ass)
+        {
+            List<T> result = new List<T>();
+            foreach (var i in FindPlugins(typeof(T), ass))
+                result.Add((T)i);
+            return result;
+        }
+
+        public static List<object> FindPlugins(Type def, Assembly ass)
+        {
+            List<object> result = new List<object>();
+            if (def.IsClass)
+            {
+                foreach (var module in ass.GetModules())
+                {
+                    var lst = module.GetTypes().Cast<Type>().Where(tp => tp.IsSubclassOf(def));
+                    try
+                    {
+                        result.AddRange(lst.Select(i => i.Assembly.CreateInstance(i.FullName)));
+                    }
+                    catch (Exception ex)
+                    {
+                        if (Debug) throw ex;
+                    }
+                }
+            }
+            else if (def.IsInterface)
+            {
+                foreach (var module in ass.GetModules())
+                {
+                    var lst = module.GetTypes().Cast<TypeInfo>().Where(tp => tp.ImplementedInterfaces.Contains(def));
+                    if (lst != null)
+                        foreach (var i in lst)
+                        {
+                            try
+                            {
+                                result.Add(i.Assembly.CreateInstance(i.FullName));
+                            }
+                            catch (Exception ex)
+                            {
+                                if (Debug) throw ex;
+                            }
+                        }
+                }
+            }
+            else throw new Exception("Не поддерживаемый базовый тип.");
+            return result;
+        }
+
+        public static List<Type> FindImplements(Type def, Assembly ass)
+        {
+            List<Type> result = new List<Type>();
+            foreach (var module in ass.GetModules())
+            {
+                result.AddRange(module.GetTypes().Cast<Type>().Where(tp => tp.IsSubclassOf(def)).ToList());
+            }
+            return result;
+        }
+
+        private static string gethash(byte[] data)
+        {
+            byte[] dest = new byte[8];
+            using (System.Security.Cryptography.SHA1 sha = System.Security.Cryptography.SHA1.Create())
+            {
+                byte[] src = sha.ComputeHash(data);
+                int j = 0;
+                for (int i = src.Length - 1; i >= (src.Length - 8); i--)
+                {
+                    dest[j] = src[i];
+                    j++;
+                }
+            }
+            return BitConverter.ToString(dest).Replace("-", "").ToLowerInvariant();
+        }
+
+        private static string FormatPublicKeyToken(BlobHandle handle, MetadataReader metadataReader)
+        {
+            if (handle.IsNil)
+            {
+                return null;
+            }
+
+            byte[] bytes = metadataReader.GetBlobBytes(handle);
+
+            if (bytes == null || bytes.Length == 0)
+            {
+                return null;
+            }
+
+            if (bytes.Length > 8)
+            {
+                return gethash(bytes);
+            }
+            return null;
+        }
+
+        public static string GetAssemblyKey(string filename)
+        {
+            bool isopend = true;
+            string key = null;
+            System.Reflection.PortableExecutable.PEReader pe = null;
+            try
+            {
+                using (FileStream stream = File.OpenRead(filename))
+                {
+                    pe = new System.Reflection.PortableExecutable.PEReader(stream, System.Reflection.PortableExecutable.PEStreamOptions.PrefetchMetadata);
+                }
+            }
+            catch
+            {
+                isopend = false;
+            }
+            if (isopend)
+                if (pe.HasMetadata)
+                {
+                    MetadataReader metadataReader = pe.GetMetadataReader();
+                    key = FormatPublicKeyToken(metadataReader.GetAssemblyDefinition().PublicKey, metadataReader);
+                    metadataReader = null;
+                }
+            pe?.Dispose();
+            pe = null;
+            return key;
+        }
+
+        public static LoadPluginsResult LoadPlugins(string filemask, string baseclass, string path = @".\mods")
+        {
+            LoadPluginsResult res = new LoadPluginsResult();
+            if (path.StartsWith(@".\"))
+                path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path.Substring(2));
+            if (Directory.Exists(path))
+            {
+                string key_core = gethash(Assembly.GetCallingAssembly().GetName().GetPublicKey());
+                foreach (var file in Directory.GetFiles(path, filemask, SearchOption.AllDirectories))
+                {
+                    System.Reflection.PortableExecutable.PEReader pe = null;
+                    try
+                    {
+                        using (FileStream stream = File.OpenRead(file))
+                        {
+                            pe = new System.Reflection.PortableExecutable.PEReader(stream, System.Reflection.PortableExecutable.PEStreamOptions.PrefetchMetadata);
+                        }
+                    }
+                    catch (Exception e)
+                    {
+                        res.Errors.Add(new Exception("Ошибка при загрузке: " + file + ": " + e.Message, e));
+                        continue;
+                    }
+
+                    bool ok = false;
+                    if (pe.HasMetadata)
+                        if (pe.PEHeaders.IsDll)
+                        {
+                            MetadataReader metadataReader = pe.GetMetadataReader();
+                            string key = FormatPublicKeyToken(metadataReader.GetAssemblyDefinition().PublicKey, metadataReader);
+                            if ((key != null) && (key == key_core))
+                            {
+                                foreach (TypeDefinitionHandle typeHandle in metadataReader.TypeDefinitions)
+                                {
+                                    TypeDefinition type = metadataReader.GetTypeDefinition(typeHandle);
+                                    string typename = metadataReader.GetString(type.Name);
+                                    if (type.BaseType.Kind == HandleKind.TypeReference)
+                                    {
+                                        TypeReference typeref = metadataReader.GetTypeReference((TypeReferenceHandle)type.BaseType);
+                                        string basetypename = metadataReader.GetString(typeref.Name).ToLower();
+                                        string basetypens = metadataReader.GetString(typeref.Namespace).ToLower();
+                                        if (baseclass.ToLower() == basetypens + "." + basetypename)
+                                        {
+                                            ok = true;
+                                            break;
+                                        }
+                                    }
+                                }
+                            }
+                            if (ok)
+                            {
+                                try
+                                {
+                                    var z = Assembly.LoadFile(file);
+                                    res.Loaded.Add(file);
+                                }
+                                catch (Exception e)
+                                {
+                                    res.Errors.Add(new Exception(Path.GetFileNameWithoutExtension(file) + ": " + e.Message, e));
+                                }
+                            }
+                            metadataReader = null;
+                        }
+                }
+            }
+            else
+                res.Errors.Add(new Exception("Директория " + path + " не существует"));
+            return res;
+        }
+    }
+}

@@ -1,0 +1,208 @@
+using System;
+using System.Collections.Concurrent;
+using System.Threading;
+using System.Threading.Tasks;
+
+using lordetra.transport.coordinator;
+
+namespace lordetra.transport
+{ 
+    /// <summary>
+    /// Hands packets to Parser. With 0 workers each packet runs on its own pool task; otherwise a
+    /// dispatcher thread starts batches of up to maxworkers threads that drain the shared queue.
+    /// </summary>
+    internal class PacketQueue : IDisposable
+    {
+        class PacketTask
+        {
+            public PacketTask(ITransport s, DataPacket p)
+            {
+                source = s;
+                packet = p;
+            }
+
+            public DataPacket packet;
+            public ITransport source;
+        }
+
+        private ManualResetEventSlim _run = new ManualResetEventSlim();
+        private ConcurrentQueue<PacketTask> _tasks = new ConcurrentQueue<PacketTask>();
+
+        private bool _busy = false;
+        private bool _disposed = false;
+
+        private int _workers = 3;
+
+        public Coordinator.CoordinatorGeneralAction Parser;
+
+        public PacketQueue(int maxworkers)
+        {
+            _workers = maxworkers;
+            if (_workers > 0)
+            {
+                Thread t = new Thread(QueueParser)
+                {
+                    Name = $"packet_queue",
+                    IsBackground = true,
+                    Priority = ThreadPriority.BelowNormal
+                };
+                t.Start();
+            }
+        }
+
+        public int Length => _tasks.Count;
+
+        public void Enqueue(ITransport source, DataPacket packet)
+        {
+            if(_workers == 0)
+            {
+                Task.Run(() => Parser(source, packet));
+                return;
+            }
+
+            // _busy is read and set under the same lock as the enqueue, so only the first packet
+            // after the dispatcher goes idle signals _run.
+            var wakeup = false;
+            lock (_tasks)
+            {
+                var task = new PacketTask(source, packet);
+                _tasks.Enqueue(task);
+                if (!_busy)
+                {
+                    _busy = true;
+                    wakeup = true;
+                }
+            }
+            if (wakeup)
+            {                
+                _run.Set();
+            }
+            else
+            {
+                // Backpressure on the producer: no delay under 1000 queued, a 1 ms pause from 1000
+                // to 2999, and above 5000 the caller blocks in 500 ms steps until the queue drops
+                // back.
+                var i = _tasks.Count;
+                if (i > 50 && i < 100)
+                {
+                    // небольшая очередь ~ 50 - 100 норм
+                }
+                else
+                {
+                    i = _tasks.Count;
+                    if (i >= 1000 && i < 3000)
+                    {
+                        // от 1000 до 3000 24K евентов, 8 Мбит/с - возможны не большие задержки порядка 1-50 мс
+                        Task.Delay(1).Wait();
+                    }
+                    else
+                    {                        
+                        if (_tasks.Count > 5000)
+                        {
+                            while (_tasks.Count > 5000) Task.Delay(500).Wait();
+                        }
+                    }
+                }
+            }           
+        }
+
+        private void ThreadParser()
+        {
+            while (_tasks.Count > 0)
+            {
+                PacketTask task = null;
+                lock (_tasks)
+                {
+                    if (!_tasks.TryDequeue(out task))
+                    {
+                        break;
+                    }
+                }
+
+                if (task != null)
+                {
+                    // A disconnected source stops this worker, and its dequeued packet is not
+                    // parsed.
+                    if (!task.source.IsConnected)
+                    {
+                        break;
+                    }
+                    Parser(task.source, task.packet);
+                }
+                else
+                {
+                    break;
+                }                
+            }
+        }
+
+        private void QueueParser()
+        {
+            while (!_disposed)
+            {
+                if (_tasks.Count > 0)
+                {
+                    while (_tasks.Count > 0)
+                    {
+                        // Starts at most one thread per queued packet, capped by _workers, and
+                        // waits for the whole batch before starting the next.
+                        var th = new Thread[Math.Min(_workers, _tasks.Count)];
+
+                        if (th.Length > 0)
+                        {
+                            for (var i = 0; i < th.Length; i++)
+                                th[i] = new Thread(ThreadParser) {IsBackground = true, Name = $"coordinator_parser"};
+
+                            foreach (var m in th)
+                                m.Start();
+
+                            bool al;
+                            do
+                            {
+                                Thread.Sleep(100);
+                                al = false;
+
+                                foreach (var m in th)
+                                {
+                                    if (m.IsAlive) al = true;
+                                }
+                            } while (al);
+                        }
+                    }
+                }
+                else
+                {
+                    var wait = false;
+                    // Seconds since tick zero; the dispatcher spins for about 1-2 s for new work
+                    // before sleeping on _run, which avoids a wake-up for each burst.
+                    var st = DateTime.Now.Ticks / 10000000L;
+                    do
+                    {
+                        if (_tasks.Count > 0)
+                        {
+                            wait = true;
+                            break;
+                        }
+                    } while ((DateTime.Now.Ticks / 10000000L) - st <= 1);
+
+                    if (!wait)
+                    {
+                        // Cleared before waiting, so the next Enqueue sets _run again.
+                        _busy = false;
+                        _run.Wait();  // ждем вброса задачи в очередь
+                        if(!_disposed) _run.Reset();
+                    }
+                }
+            }
+        }
+
+        public void Dispose()
+        {
+            if (_disposed) return;
+            _disposed = true;
+            // Wakes the dispatcher so it sees _disposed and leaves its loop.
+            _run.Set(); // активируем поток очереди
+            _run.Dispose();
+        }
+    }
+}

@@ -1,0 +1,72 @@
+using System;
+using System.Net;
+using System.Net.Sockets;
+using lordetra.transport.io;
+
+namespace lordetra.transport.udp
+{
+    public class ServerPool : lordetra.transport.ServerPool
+    {
+        private IPEndPoint _point;
+        private Socket _udp;
+        private byte[] _buffer = new byte[1500];
+
+        public ServerPool(IPEndPoint point, byte[] key, byte[] iv) : base(point == null ? null : point.ToString(), key, iv)
+        {
+            _point = point ?? throw new Exception("Базовая точка подключения не может быть пустой");
+        }
+
+        public ServerPool(IPEndPoint point, string key, string iv) : base(point == null ? null : point.ToString(), key, iv)
+        {
+            _point = point ?? throw new Exception("Базовая точка подключения не может быть пустой");
+        }
+
+        public override void Start()
+        {
+            _udp = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+            _udp.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.IpTimeToLive, true);
+
+            _udp.Bind(_point);
+
+            ReaderLoop();
+        }
+
+        public override void Stop()
+        {
+            if (_udp != null)
+            {
+                _udp.Close();
+                _udp = null;
+            }
+        }
+
+        private Guid ToGuid(IPEndPoint point)
+        {
+            var guid = new byte[16];
+            var address = point.Address.GetAddressBytes();
+            Buffer.BlockCopy(address, 0, guid, 0, Math.Min(address.Length, 8));
+            return new Guid(guid);
+        }
+
+        private void ReaderLoop()
+        {
+            EndPoint remoteClient = new IPEndPoint(IPAddress.Any, 0);
+            while (_udp.IsBound)
+            {
+                var recbytes = _udp.ReceiveFrom(_buffer, _buffer.Length, SocketFlags.None, ref remoteClient);
+                if (recbytes > 0)
+                {
+                    var rcp = (IPEndPoint)remoteClient;
+
+                    Guid guid = ToGuid(rcp);
+
+                    ClientConnection cc;
+                    if (!_connections.ContainsKey(guid))
+                    {
+                        cc = new ClientConnection(this, _udp);
+                    }
+                }
+            }
+        }
+    }
+}
