@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using lordetra.transport.exceptions;
 using lordetra.transport.messages;
-using lordetra.transport.server;
 
 namespace lordetra.transport
 {

@@ -6,7 +6,6 @@ using lordetra.transport.coordinator;
 using lordetra.transport.exceptions;
 using lordetra.transport.io;
 using lordetra.transport.messages;
-using lordetra.transport.server;
 
 namespace lordetra.transport
 {

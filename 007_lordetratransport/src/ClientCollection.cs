@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using lordetra.transport.coordinator;
 using lordetra.transport.messages;
-using lordetra.transport.server;
 
 namespace lordetra.transport
 {

@@ -1,5 +1,4 @@
 using System;
-using lordetra.services.records;
 
 namespace lordetra.updates.shared.updates {
     public class UpdateApp {
