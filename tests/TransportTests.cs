@@ -65,5 +65,44 @@ namespace lordetra.tests
                 Assert.Empty(pool.Connections);
             }
         }
+
+        [Fact]
+        public void ClientCollectionSendsOnlyToClientsOfOneApp()
+        {
+            var port = TestUtil.FreePort();
+            using (var pool = new ServerPool(new IPEndPoint(IPAddress.Loopback, port), TestUtil.Key, TestUtil.IV))
+            using (var client = new IPCClient())
+            {
+                var collection = new ClientCollection(pool) { AutoIncluder = c => true };
+                var received = new ConcurrentQueue<string>();
+                client.Coordinator.Add(typeof(Pong), (source, packet) => received.Enqueue(packet.Deserialize<Pong>().Text));
+                pool.Start();
+                client.ConnectTCP("127.0.0.1:" + port, TestUtil.Key, TestUtil.IV);
+                Assert.True(TestUtil.WaitFor(() => client.IsConnected && collection.Connections.Count == 1));
+
+                var app = collection.Connections.Values.First().Params.Assembly;
+                collection.SendApp(new Pong { Text = "other" }, "lordetra.nothing");
+                collection.SendApp(new Pong { Text = "mine" }, app.Substring(0, 5));
+                Assert.True(TestUtil.WaitFor(() => received.Contains("mine")));
+                Thread.Sleep(200);
+                Assert.DoesNotContain("other", received);
+            }
+        }
+
+        [Fact]
+        public void ProxyRulesMatchByClassAndBase()
+        {
+            var packet = new DataClass(new Ping { Text = "p" });
+            var byType = new lordetra.transport.proxy.ProxyEntryClass(typeof(Ping));
+            Assert.True(byType.Match(packet, null, lordetra.transport.proxy.Proxy.Directions.client));
+            Assert.False(byType.Match(new DataClass(new Pong()), null, lordetra.transport.proxy.Proxy.Directions.client));
+
+            var byBase = new lordetra.transport.proxy.ProxyEntryClass { BaseName = "Object" };
+            Assert.True(byBase.Match(packet, null, lordetra.transport.proxy.Proxy.Directions.server));
+
+            var byRegex = new lordetra.transport.proxy.ProxyEntryClass("", "^P.ng$", lordetra.transport.proxy.Proxy.Directions.server);
+            Assert.True(byRegex.Match(packet, null, lordetra.transport.proxy.Proxy.Directions.server));
+            Assert.False(byRegex.Match(packet, null, lordetra.transport.proxy.Proxy.Directions.client));
+        }
     }
 }
