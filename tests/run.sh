@@ -9,5 +9,6 @@ fi
 dotnet build lordetra.slnx -c Release -v q -nologo
 PACKAGES=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 export MONO_IOMAP=all
+export MONO_REGISTRY_PATH="${MONO_REGISTRY_PATH:-$(mktemp -d)}"
 xvfb-run -a mono "$PACKAGES/xunit.runner.console/2.9.3/tools/net472/xunit.console.exe" \
   tests/bin/Release/net48/lordetra.tests.dll -noappdomain

@@ -1,0 +1,54 @@
+using System;
+
+namespace lordetra.deploy.Windows
+{
+    /// <summary>
+    /// Регистрация приложения в списке "Программы и компоненты"
+    /// </summary>
+    public static class Registry
+    {
+        public class AppInfo
+        {
+            public Guid ID { get; set; }
+            public string Name { get; set; }
+            public string Publisher { get; set; }
+            public string About { get; set; }
+            public string Icon { get; set; }
+            public DateTime InstallDate { get; set; }
+            /// <summary>
+            /// Размер в КБ
+            /// </summary>
+            public long Size { get; set; }
+            public Version Version { get; set; }
+            public string Source { get; set; }
+            public string SupportPhone { get; set; }
+            public string UninstallCommand { get; set; }
+        }
+
+        public static bool RegisterUninstall(AppInfo info)
+        {
+            try
+            {
+                using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(
+                    @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{" + info.ID.ToString().ToUpper() + "}"))
+                {
+                    key.SetValue("DisplayName", info.Name ?? "");
+                    key.SetValue("Publisher", info.Publisher ?? "");
+                    key.SetValue("URLInfoAbout", info.About ?? "");
+                    key.SetValue("DisplayIcon", info.Icon ?? "");
+                    key.SetValue("InstallDate", info.InstallDate.ToString("yyyyMMdd"));
+                    key.SetValue("EstimatedSize", (int)info.Size, Microsoft.Win32.RegistryValueKind.DWord);
+                    key.SetValue("DisplayVersion", info.Version?.ToString() ?? "");
+                    key.SetValue("InstallSource", info.Source ?? "");
+                    key.SetValue("HelpTelephone", info.SupportPhone ?? "");
+                    key.SetValue("UninstallString", info.UninstallCommand ?? "");
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+    }
+}
