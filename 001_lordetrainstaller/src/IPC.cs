@@ -21,7 +21,7 @@ namespace lordetra.installer
 			// Subscribe before connecting so a connection made during ConnectTCP still attaches
 			// the queue handlers.
 			_client.Connected += _client_Connected;
-			_client.ConnectTCP("127.0.0.1:55022", "IPC_KEY_PLACEHOLDER", "IPC_IV_PLACEHOLDER");
+			_client.ConnectTCP("127.0.0.1:55022", Config.IPCKey, Config.IPCIV);
         }
 
         private static void Wire()

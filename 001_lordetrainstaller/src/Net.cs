@@ -3,10 +3,8 @@ using lordetra.installer.Exceptions;
 using lordetra.installer.Tasks;
 using System.IO;
 using System.Net;
-using lordetra.deploy.Config;
 using System;
 using System.Threading;
-using lordetra.services.Exceptions;
 
 namespace lordetra.installer
 {

@@ -46,9 +46,9 @@ public class frmInstaller : Form
         InstallationQueue.ProgressMarquee += InstallationQueue_ProgressMarquee;
         InstallationQueue.LogoReceived += InstallationQueue_LogoReceived;
 
-        // In Deploy mode, server discovery is queued only when no bootstrap is configured. The
+        // In install mode, server discovery is queued only when no bootstrap is configured. The
         // download queue task is always queued after it.
-        if (InstallationQueue.Mode == MainMode.Deploy)
+        if (InstallationQueue.Mode == InstallationQueue.Modes.install)
         {
             if (string.IsNullOrEmpty(Config.Bootstrap))
             {

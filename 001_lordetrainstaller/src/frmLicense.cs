@@ -75,6 +75,11 @@ public class frmLicense : Form
         LoadLicense();
     }
 
+    void SubscribeDpiChanged()
+    {
+        txtMemo.DpiChangedAfterParent += txtMemo_DpiChangedAfterParent;
+    }
+
     protected override void Dispose(bool disposing)
     {
         if (disposing && components != null)
@@ -108,7 +113,14 @@ public class frmLicense : Form
         txtMemo.TabIndex = 2;
         txtMemo.TabStop = false;
         txtMemo.Text = "";
-        txtMemo.DpiChangedAfterParent += txtMemo_DpiChangedAfterParent;
+        try
+        {
+            SubscribeDpiChanged();
+        }
+        catch (MissingMethodException)
+        {
+            // Mono's WinForms has no DpiChangedAfterParent.
+        }
         // 
         // btnAccept
         // 

@@ -15,5 +15,12 @@ namespace lordetra.installer.Tasks {
 		public override bool Installed() {
 			return false;
 		}
+
+		public override void Run(Action<string?, int> progress) {
+			string file = LocalPath();
+			log.Info("Execute: " + file);
+			int code = Utils.Execute(file, _element["arguments"]?.InnerText ?? "");
+			log.Info("Exit code: " + code);
+		}
 	}
 }

@@ -52,7 +52,7 @@ namespace lordetra.installer.Tasks {
 			}
 
 			if(Net.Download(_name.ToLower(), Net.GetUrl(_source), _destination, progress, this)) {
-				InstallationQueue.Enqueue(new TaskInstallNGEN() {
+				InstallationQueue.Enqueue(new TaskInstallNGEN(null) {
 					AssemblyPath = _destination
 				});
 			}

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Xml;
 using static lordetra.deploy.Windows.Registry;
+using lordetra.deploy;
 using lordetra.installer.Exceptions;
 using lordetra.installer.Properties;
 using Registry = lordetra.deploy.Windows.Registry;
@@ -27,7 +28,7 @@ namespace lordetra.installer.Tasks
             note.About            = _element["about"].InnerText;
             note.Publisher        = _element["publisher"].InnerText;
             note.Icon             = _element["icon"].InnerText.GetPath();
-            if (note.Icon.EndsWith(Path.DirectorySeparatorChar))
+            if (note.Icon.EndsWith(Path.DirectorySeparatorChar.ToString()))
             {
                 note.Icon = note.Icon.Substring(0, note.Icon.Length - 1);
             }           
@@ -45,7 +46,7 @@ namespace lordetra.installer.Tasks
             }
             else
             {
-                note.UninstallCommand = $"{"%Root%\\bootstrap".GetPath()}lordetra.installer.exe /u {Config.AppID}";
+                note.UninstallCommand = $"{"%Root%\\bootstrap".GetPath()}lordetra.installer.exe /uninstall /id {Config.AppID}";
             }
 
             if (!Registry.RegisterUninstall(note))

@@ -9,7 +9,7 @@ namespace lordetra.installer.Tasks.Types
 
         public override List<InstallTask> Create(XmlElement element, string root)
         {
-            return new List<InstallTask>();  
+            return new List<InstallTask>(){new TaskInstallNetCore(element)};
         }
     }
 }

@@ -1,0 +1,50 @@
+namespace lordetra.installer.Exceptions {
+	class InstallDownloadException: Exception {
+		public InstallDownloadException(string message, Exception inner) : base(message, inner) {
+		}
+
+		public InstallDownloadException(Exception inner) : base("Ошибка загрузки: " + inner.Message, inner) {
+		}
+	}
+
+	class InstallBootsrapException: Exception {
+		public InstallBootsrapException() : base("Не найден ни один сервер развертывания. Укажите источник установки.") {
+		}
+
+		public InstallBootsrapException(string message, Exception? inner) : base(message, inner) {
+		}
+
+		public InstallBootsrapException(string message) : base(message) {
+		}
+	}
+
+	class InstallSilentUIException: Exception {
+		public InstallSilentUIException() : base("Запрос к пользователю невозможен в тихом режиме установки") {
+		}
+	}
+
+	class InstallNetCoreException: Exception {
+		public InstallNetCoreException(string version) : base("Ошибка установки пакета .NET " + version) {
+		}
+	}
+
+	class InstallNetrameworkException: Exception {
+		public InstallNetrameworkException(string version) : base("Ошибка установки .NET Framework " + version) {
+		}
+	}
+
+	class InstallServiceException: Exception {
+		public InstallServiceException(string name, string message) : base("Служба " + name + ": " + message) {
+		}
+	}
+
+	class InstallShortcutException: Exception {
+		public InstallShortcutException(string file) : base("Не удалось создать ярлык для " + file) {
+		}
+	}
+
+	class InstallUninstallException: Exception {
+		public InstallUninstallException() : base("Не удалось зарегистрировать приложение в системе") {
+		}
+	}
+}
