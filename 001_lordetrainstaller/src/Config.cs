@@ -18,7 +18,7 @@ namespace lordetra.installer {
 		/// <summary>
 		/// Лицензионное соглашение (RTF) рядом с программой установки
 		/// </summary>
-		public static string LicenseFile => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "license.rtf");
+		public static string LicenseFile => Path.Combine(Path.GetDirectoryName(typeof(Config).Assembly.Location), "license.rtf");
 		public static bool HaveLicense => File.Exists(LicenseFile);
 
 		public static string IPCKey => ConfigurationManager.AppSettings["IPCKey"];

@@ -200,9 +200,9 @@ namespace lordetra.transport
         {
             if (_disposed) return;
             _disposed = true;
-            // Wakes the dispatcher so it sees _disposed and leaves its loop.
+            // Wakes the dispatcher so it sees _disposed and leaves its loop; the event is left undisposed,
+            // since the dispatcher may still be about to wait on it.
             _run.Set(); // активируем поток очереди
-            _run.Dispose();
         }
     }
 }

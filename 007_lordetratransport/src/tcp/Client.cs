@@ -96,6 +96,11 @@ namespace lordetra.transport.tcp
                 }
                 return datalength;
             }
+            catch (System.Threading.ThreadAbortException)
+            {
+                // Mono aborts background threads at process exit: that is no connection error
+                // to reconnect from.
+            }
             catch (Exception e)
             {
                 OnError(e);
