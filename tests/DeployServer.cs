@@ -80,7 +80,7 @@ namespace lordetra.tests
         public const string Key = "lordetra-ipc-key";
         public const string IV = "lordetra-ipc-iv!";
         public static string Folder => Path.GetDirectoryName(typeof(InstallerRun).Assembly.Location);
-        public static string DeployRoot => Path.Combine(Folder, "deploy-root");
+        public static string DeployRoot => Path.GetFullPath(Path.Combine(Folder, "../../../../deploy-root"));
 
         // One pool for all runs: a stopped listener leaves the fixed port in TIME_WAIT
         static ServerPool _pool;
