@@ -1,6 +1,5 @@
 using System.Windows.Forms;
 using DevExpress.Utils;
-using DevExpress.Utils.Menu;
 using DevExpress.XtraEditors;
 using lordetra.point.ui.settings.devices;
 using lordetra.ui;

@@ -1,0 +1,60 @@
+// Stand-in for System.ServiceProcess.ServiceController, compiled into the point UI in place of
+// Mono's, which throws NotImplementedException on Linux: the status comes from systemctl.
+using System;
+using System.Diagnostics;
+
+namespace System.ServiceProcess
+{
+    public enum ServiceControllerStatus
+    {
+        Stopped = 1,
+        StartPending = 2,
+        StopPending = 3,
+        Running = 4,
+        ContinuePending = 5,
+        PausePending = 6,
+        Paused = 7
+    }
+
+    public class ServiceController : IDisposable
+    {
+        public ServiceController(string name)
+        {
+            ServiceName = name;
+            Refresh();
+        }
+
+        public string ServiceName { get; }
+
+        public ServiceControllerStatus Status { get; private set; }
+
+        /// <summary>
+        /// Reads the status again: "active" from systemctl is Running, anything else Stopped
+        /// </summary>
+        public void Refresh()
+        {
+            var state = "";
+            try
+            {
+                using (var process = Process.Start(new ProcessStartInfo("systemctl", "is-active " + ServiceName)
+                {
+                    UseShellExecute = false,
+                    RedirectStandardOutput = true,
+                    CreateNoWindow = true
+                }))
+                {
+                    state = process.StandardOutput.ReadToEnd().Trim();
+                    process.WaitForExit();
+                }
+            }
+            catch (Exception)
+            {
+            }
+            Status = state == "active" ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped;
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+}
