@@ -22,6 +22,7 @@ namespace DevExpress.XtraBars
 
     public class BarItem : Component
     {
+        public string Name { get; set; }
         public string Caption { get; set; }
         public string Hint { get; set; }
         public int Id { get; set; }
@@ -76,6 +77,7 @@ namespace DevExpress.XtraBars
         public PopupMenu() { }
         public PopupMenu(IContainer container) { container.Add(this); }
 
+        public string Name { get; set; }
         public List<LinkPersistInfo> LinksPersistInfo { get; } = new List<LinkPersistInfo>();
         public BarManager Manager { get; set; }
 

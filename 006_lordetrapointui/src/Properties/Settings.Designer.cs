@@ -10,5 +10,29 @@ namespace lordetra.point.ui.Properties {
         return defaultInstance;
       }
     }
+    
+    [global::System.Configuration.ApplicationScopedSettingAttribute()]
+    [global::System.Configuration.DefaultSettingValueAttribute("127.0.0.1:55022")]
+    public string IPCPoint {
+      get {
+        return ((string)(this["IPCPoint"]));
+      }
+    }
+    
+    [global::System.Configuration.ApplicationScopedSettingAttribute()]
+    [global::System.Configuration.DefaultSettingValueAttribute("lordetra-ipc-key")]
+    public string IPCKey {
+      get {
+        return ((string)(this["IPCKey"]));
+      }
+    }
+    
+    [global::System.Configuration.ApplicationScopedSettingAttribute()]
+    [global::System.Configuration.DefaultSettingValueAttribute("lordetra-ipc-iv!")]
+    public string IPCIV {
+      get {
+        return ((string)(this["IPCIV"]));
+      }
+    }
   }
 }

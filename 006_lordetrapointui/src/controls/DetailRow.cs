@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
-using lordetra.ipc.shared;
 using lordetra.ui;
 using lordetra.updates.shared.updates;
 using System.ServiceProcess;
@@ -387,17 +386,17 @@ namespace lordetra.point.ui.controls
         {
             // The service is controlled over IPC. The controller only reads status, and these
             // items are enabled only while it exists.
-            IPC.Send(new UpdateServiceControl { Service = _controller.ServiceName, Action = UpdateServiceControl.Actions.Start });
+            IPC.Send(new UpdateServiceControl { Service = _controller.ServiceName, Action = UpdateServiceControl.Actions.start });
         }
 
         private void btnStop_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e)
         {
-            IPC.Send(new UpdateServiceControl { Service = _controller.ServiceName, Action = UpdateServiceControl.Actions.Stop });
+            IPC.Send(new UpdateServiceControl { Service = _controller.ServiceName, Action = UpdateServiceControl.Actions.stop });
         }
 
         private void btnRestart_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e)
         {
-            IPC.Send(new UpdateServiceControl { Service = _controller.ServiceName, Action = UpdateServiceControl.Actions.Restart });
+            IPC.Send(new UpdateServiceControl { Service = _controller.ServiceName, Action = UpdateServiceControl.Actions.restart });
         }
 
         private void btnUpdate_ItemClick(object sender, DevExpress.XtraBars.ItemClickEventArgs e)

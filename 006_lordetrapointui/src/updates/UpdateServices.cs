@@ -4,14 +4,11 @@ using System.Windows.Forms;
 using DevExpress.Utils.Svg;
 using DevExpress.XtraBars;
 using lordetra.point.ui.controls;
-using lordetra.point.ui.settings.extensions;
-using lordetra.point.ui.tiles;
 using lordetra.transport;
 using lordetra.transport.coordinator;
 using lordetra.transport.messages;
 using lordetra.transport.tcp;
 using lordetra.ui;
-using lordetra.updates.shared.features;
 using lordetra.updates.shared.updates;
 
 namespace lordetra.point.ui.updates
