@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -160,6 +161,77 @@ namespace lordetra.tests
                 }
                 Assert.Equal("Удаление службы...", status.Text);
             }
+        }
+        static System.Xml.XmlElement Element(string xml)
+        {
+            var doc = new System.Xml.XmlDocument();
+            doc.LoadXml(xml);
+            return doc.DocumentElement;
+        }
+
+        [Fact]
+        public void TaskTypesCreateTheirTasks()
+        {
+            var types = lordetra.installer.Tasks.Types.TaskType.Types;
+            Assert.Equal(new[] { "action", "assembly", "cpp", "dotnet", "file", "firewall", "netframework", "reboot", "service", "shortcut", "uninstall" },
+                types.Keys.OrderBy(k => k));
+            Assert.IsType<lordetra.installer.Tasks.TaskInstallNetCore>(types["dotnet"].Create(Element("<dotnet version=\"8.0.1\"><source>a</source></dotnet>"), "").Single());
+            Assert.False(new lordetra.installer.Tasks.TaskInstallNGEN(null) { AssemblyPath = typeof(Config).Assembly.Location }.Installed());
+
+            InstallationQueue.NeedRestart = false;
+            types["reboot"].Create(Element("<reboot />"), "").Single().Run((s, p) => { });
+            Assert.True(InstallationQueue.NeedRestart);
+            InstallationQueue.NeedRestart = false;
+
+            var marker = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            File.WriteAllText(marker + ".sh", "#!/bin/sh\necho \"$1\" > " + marker + "\n");
+            System.Diagnostics.Process.Start("chmod", "+x " + marker + ".sh").WaitForExit();
+            types["action"].Create(Element("<action path=\"" + marker + ".sh\"><arguments>done</arguments></action>"), "").Single().Run((s, p) => { });
+            Assert.Equal("done", File.ReadAllText(marker).Trim());
+        }
+
+        [Fact]
+        public void CancelledDownloadFails()
+        {
+            using (var server = new DeployServer())
+            {
+                File.WriteAllBytes(Path.Combine(server.Folder, "content", "big.bin"), new byte[8 * 1024 * 1024]);
+                Config.Bootstrap = server.Url;
+                Config.Root = Path.Combine(Path.GetTempPath(), "lordetra-cancel-" + Guid.NewGuid().ToString("N"));
+                UI.Silent = true;
+                try
+                {
+                    var task = lordetra.installer.Tasks.Types.TaskType.Types["file"].Create(Element("<file path=\"big.bin\"><source>big.bin</source></file>"), "").Single();
+                    task.Cancel();
+                    Assert.Throws<lordetra.installer.Exceptions.InstallDownloadException>(() => task.Run((s, p) => { }));
+                }
+                finally
+                {
+                    UI.Silent = false;
+                }
+            }
+        }
+
+        [Fact]
+        public void SourceChoiceAndRebootPrompt()
+        {
+            UI.SetInvoker(null);
+            var select = new frmSourceSelect();
+            select.Shown += (s, e) => select.AcceptButton.PerformClick();
+            var chosen = select.SelectSource(new System.Collections.Generic.List<Source>
+            {
+                new Source { Title = "A", Group = "Интернет", EntryPoint = "http://a" },
+                new Source { Title = "B", Group = "Корпоративные ресурсы", EntryPoint = "http://b", IsDefault = true }
+            });
+            Assert.Equal("http://b", chosen.EntryPoint);
+
+            var reboot = new frmReboot();
+            Assert.StartsWith("Для завершения установки", reboot.Controls["label1"].Text);
+            ((RadioButton)reboot.Controls["rbtSkip"]).Checked = true;
+            Assert.False(((RadioButton)reboot.Controls["rbtReboot"]).Checked);
+            reboot.Shown += (s, e) => ((Button)reboot.Controls["btnOK"]).PerformClick();
+            reboot.ShowDialog();
+            Assert.True(reboot.IsDisposed || !reboot.Visible);
         }
     }
 }
