@@ -104,5 +104,27 @@ namespace lordetra.tests
             Assert.True(byRegex.Match(packet, null, lordetra.transport.proxy.Proxy.Directions.server));
             Assert.False(byRegex.Match(packet, null, lordetra.transport.proxy.Proxy.Directions.client));
         }
+
+        static DataPacket Decode(DataPacket packet)
+        {
+            // The frame as ClientConnection.OnPacket gets it: header, then payload, at some offset
+            var data = packet.GetData();
+            packet.Header.DataLength = packet.Header.SourceLength = data.Length;
+            var header = packet.Header.GetBytes();
+            var frame = new byte[7 + header.Length + data.Length];
+            Buffer.BlockCopy(header, 0, frame, 7, header.Length);
+            Buffer.BlockCopy(data, 0, frame, 7 + header.Length, data.Length);
+            return DataPacket.Get(PacketHeader.Get(frame, 7), frame, 7 + PacketHeader.Size, data.Length);
+        }
+
+        [Fact]
+        public void BytesAndStringPacketsRoundTrip()
+        {
+            var small = new byte[] { 1, 2, 3 };
+            Assert.Equal(small, ((DataBytes)Decode(new DataBytes(small))).GetBuffer());
+            var large = Enumerable.Range(0, 5000).Select(i => (byte)(i % 7)).ToArray();
+            Assert.Equal(large, ((DataBytes)Decode(new DataBytes(large))).GetBuffer());
+            Assert.Equal("строка", ((DataString)Decode(new DataString("строка"))).Value);
+        }
     }
 }

@@ -21,6 +21,11 @@ namespace lordetra.installer {
 		public static string LicenseFile => Path.Combine(Path.GetDirectoryName(typeof(Config).Assembly.Location), "license.rtf");
 		public static bool HaveLicense => File.Exists(LicenseFile);
 
+		/// <summary>
+		/// Глобальный каталог развертывания (настройка GlobalCatalog)
+		/// </summary>
+		public static string? GlobalCatalog => ConfigurationManager.AppSettings["GlobalCatalog"];
+
 		public static string IPCKey => ConfigurationManager.AppSettings["IPCKey"];
 		public static string IPCIV => ConfigurationManager.AppSettings["IPCIV"];
 	}

@@ -91,15 +91,13 @@ namespace lordetra.transport
                     packet = new DataClass(buffer, offset, size);
                     break;
                 case PacketHeader.PacketTypes.ptbytes:
-                    // Unlike the class, auth and resolver branches, this receives offset 0 instead
-                    // of the payload offset.
-                    packet = DataBytes.Create(buffer, 0, size);
+                    packet = DataBytes.Create(buffer, offset, size);
                     break;
                 case PacketHeader.PacketTypes.ptstring:
-                    packet = new DataString(buffer);
+                    packet = new DataString(buffer, offset, size);
                     break;
                 case PacketHeader.PacketTypes.ptxml:
-                    packet = new DataXML(buffer);
+                    packet = new DataXML(buffer, offset, size);
                     break;
                 case PacketHeader.PacketTypes.ptauth:
                     packet = DataAuth.Decode(buffer, offset, size);

@@ -24,7 +24,7 @@ namespace lordetra.installer.Tasks {
 
 			progress("Проверка доступности глобального каталога...", -1);
 			try {
-				string url = "https://repo.deploy.example";
+				string url = Config.GlobalCatalog ?? "https://repo.deploy.example";
 
 				string check = new HttpClient() { Timeout = TimeSpan.FromSeconds(5) }.GetStringAsync(url + "/deploy/" + Config.AppID + "/").Result;
 
