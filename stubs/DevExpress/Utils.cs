@@ -2,10 +2,19 @@
 // point UI sets, applied to plain WinForms controls; SvgImage renders through the Svg package.
 using System.Drawing;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 namespace DevExpress.Utils
 {
+    /// <summary>
+    /// Text of DevExpress HTML formatting without its tags
+    /// </summary>
+    internal static class Html
+    {
+        internal static string Strip(string text) => Regex.Replace(text, "<[^>]*>", "");
+    }
+
     public enum GroupStyle { Default, Card, Light, Title }
 
     public enum DefaultBoolean { True, False, Default }

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
-using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using DevExpress.Utils;
 
@@ -101,7 +100,7 @@ namespace DevExpress.XtraBars
                 if (link.Item.Visibility == BarItemVisibility.Never) continue;
                 if (link.BeginGroup && Strip.Items.Count > 0) Strip.Items.Add(new ToolStripSeparator());
                 var item = link.Item;
-                var menuItem = new ToolStripMenuItem(Regex.Replace(item.Caption ?? "", "<[^>]*>", "")) { Enabled = item.Enabled, ToolTipText = item.Hint };
+                var menuItem = new ToolStripMenuItem(Html.Strip(item.Caption ?? "")) { Enabled = item.Enabled, ToolTipText = item.Hint };
                 menuItem.Click += (s, e) => item.PerformClick();
                 Strip.Items.Add(menuItem);
             }

@@ -3,7 +3,6 @@
 using System;
 using System.ComponentModel;
 using System.Drawing;
-using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using DevExpress.Utils;
 using DevExpress.Utils.Svg;
@@ -106,7 +105,7 @@ namespace DevExpress.XtraEditors
         public override string Text
         {
             get => base.Text;
-            set => base.Text = AllowHtmlString && value != null ? Regex.Replace(value, "<[^>]*>", "") : value;
+            set => base.Text = AllowHtmlString && value != null ? Html.Strip(value) : value;
         }
     }
 

@@ -18,15 +18,26 @@ namespace System.ServiceProcess
 
     public class ServiceController : IDisposable
     {
+        ServiceControllerStatus? _status;
+
         public ServiceController(string name)
         {
             ServiceName = name;
-            Refresh();
         }
 
         public string ServiceName { get; }
 
-        public ServiceControllerStatus Status { get; private set; }
+        /// <summary>
+        /// Read on first use, and again only by Refresh
+        /// </summary>
+        public ServiceControllerStatus Status
+        {
+            get
+            {
+                if (_status == null) Refresh();
+                return _status.Value;
+            }
+        }
 
         /// <summary>
         /// Reads the status again: "active" from systemctl is Running, anything else Stopped
@@ -50,7 +61,7 @@ namespace System.ServiceProcess
             catch (Exception)
             {
             }
-            Status = state == "active" ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped;
+            _status = state == "active" ? ServiceControllerStatus.Running : ServiceControllerStatus.Stopped;
         }
 
         public void Dispose()
