@@ -137,30 +137,40 @@ namespace lordetra.tests
         }
 
         [Fact]
-        public void UninstallModeRunsEachTasksUninstall()
+        public void UninstallRemovesWhatTheInstallPutInPlace()
         {
-            lordetra.deploy.Utils.Root = Path.Combine(Path.GetTempPath(), "lordetra-root-" + Guid.NewGuid().ToString("N"));
-            var installed = lordetra.deploy.Utils.CreateDestination(lordetra.deploy.Utils.CreateRoot("bootstrap"), "installed");
-            Directory.CreateDirectory(installed);
-            File.WriteAllText(Path.Combine(installed, "gone.xml"),
-                "<lordetra><root>%Root%/apps/gone</root><tasks><file path=\"a.txt\"><source>a.txt</source></file>" +
-                "<service path=\"svc.exe\"><source>svc.exe</source><name>gone</name></service></tasks></lordetra>");
+            ResetRoot();
+            using (var server = new DeployServer())
+            using (var run = new InstallerRun())
+            {
+                run.Run("/silent /source " + server.Url + " /id demo");
+            }
+            var script = Path.Combine(InstallerRun.DeployRoot, "bootstrap", "installed", "demo.xml");
+            var key = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{6F1C1C1E-2D5B-4D8A-9F41-3A7E2B1C0D11}";
+            Assert.True(File.Exists(script));
+            using (var registration = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(key))
+                Assert.NotNull(registration);
 
-            Config.AppID = "gone";
+            lordetra.deploy.Utils.Root = InstallerRun.DeployRoot;
+            Config.AppID = "demo";
             InstallationQueue.Mode = InstallationQueue.Modes.uninstall;
             using (var form = new frmUninstall())
             {
                 UI.SetInvoker(form);
                 form.Show();
-                var status = form.Controls["lblStatus"];
                 var end = DateTime.Now.AddSeconds(20);
-                while (status.Text != "Удаление службы..." && DateTime.Now < end)
+                while (File.Exists(script) && DateTime.Now < end)
                 {
                     Application.DoEvents();
                     Thread.Sleep(20);
                 }
-                Assert.Equal("Удаление службы...", status.Text);
             }
+            Assert.False(File.Exists(script));
+            Assert.False(File.Exists(Path.Combine(Bin, "demo.txt")));
+            Assert.False(File.Exists(Path.Combine(Bin, "readme.txt")));
+            Assert.False(File.Exists(Path.Combine(InstallerRun.DeployRoot, "apps", "demo", "demo.lnk")));
+            using (var registration = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(key))
+                Assert.Null(registration);
         }
         static System.Xml.XmlElement Element(string xml)
         {

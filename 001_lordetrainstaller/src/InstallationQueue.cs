@@ -107,8 +107,8 @@ namespace lordetra.installer
 
 
         /// <summary>
-        /// Handles one task per pass; the first failure stops the loop, and the script is still
-        /// saved and the store folder cleared after the loop ends.
+        /// Handles one task per pass; the first failure stops the loop, and after the loop the script
+        /// is saved (deleted in uninstall mode) and the store folder cleared.
         /// </summary>
         private static void QueueParser()
         {
@@ -218,7 +218,10 @@ namespace lordetra.installer
 
                 dest = Path.Combine(dest, Config.AppID + ".xml");
 
-                Config.Script.Save(dest);
+                if (Mode == Modes.uninstall)
+                    File.Delete(dest);
+                else
+                    Config.Script.Save(dest);
             }
             catch (Exception e)
             {

@@ -51,6 +51,7 @@ class frmUninstall : Form
             Config.Script = script;
 
             var root = script["lordetra"];
+            Config.AppGuid = Guid.Parse(root["id"].InnerText);
             Config.Root = lordetra.deploy.Utils.GetPath(root["root"].InnerText);
             foreach (XmlNode node in root["tasks"].ChildNodes)
             {

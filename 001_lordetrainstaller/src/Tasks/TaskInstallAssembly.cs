@@ -57,5 +57,12 @@ namespace lordetra.installer.Tasks {
 				});
 			}
 		}
+
+		public override void Uninstall(Action<string, int> progress) {
+			Ngen.Ngen.UninstallAssembly(_destination);
+			if(File.Exists(_destination)) {
+				Utils.RemoveFile(_destination);
+			}
+		}
 	}
 }

@@ -72,5 +72,11 @@ namespace lordetra.installer.Tasks {
 				}
 			}
 		}
+
+		public override void Uninstall(Action<string?, int> progress) {
+			if(File.Exists(_path)) {
+				Utils.RemoveFile(_path);
+			}
+		}
 	}
 }

@@ -23,7 +23,14 @@ namespace lordetra.installer.Tasks
 
         public override void Uninstall(Action<string, int> progress)
         {
-            progress.Invoke(@"Удаление службы...", -1);          
+            progress.Invoke(@"Удаление службы...", -1);
+            var name = _element["name"]?.InnerText ?? "";
+            if (Management.Installed(name))
+            {
+                Management.Stop(name);
+                Management.Delete(name);
+            }
+            base.Uninstall(progress);
         }
 
         public override void Run(Action<string, int> progress)

@@ -63,5 +63,13 @@ namespace lordetra.installer.Tasks
 
             log.Success(@"Created");
         }
+
+        public override void Uninstall(Action<string, int> progress)
+        {
+            if (System.IO.File.Exists(_path))
+            {
+                Utils.RemoveFile(_path);
+            }
+        }
     }
 }

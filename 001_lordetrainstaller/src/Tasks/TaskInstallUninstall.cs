@@ -54,5 +54,10 @@ namespace lordetra.installer.Tasks
                 throw new InstallUninstallException();
             }
         }
+
+        public override void Uninstall(Action<string, int> progress)
+        {
+            Registry.UnregisterUninstall(Config.AppGuid);
+        }
     }
 }

@@ -50,5 +50,19 @@ namespace lordetra.deploy.Windows
                 return false;
             }
         }
+
+        public static bool UnregisterUninstall(Guid id)
+        {
+            try
+            {
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(
+                    @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{" + id.ToString().ToUpper() + "}", false);
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
     }
 }
