@@ -14,12 +14,12 @@ namespace lordetra.point.ui {
       Application.EnableVisualStyles();
       Application.SetCompatibleTextRenderingDefault(false);
 
-      UpdateServices.Start();
-      IPC.Connect();
-
       var tools = new frmTools();
       UI.PrimaryWindow = tools;
       tools.ShowTools(Point.Empty);
+
+      UpdateServices.Start();
+      IPC.Connect();
 
       var menu = new ContextMenuStrip();
       menu.Items.Add("Выход", null, (s, e) => Application.Exit());

@@ -51,6 +51,7 @@ namespace System.ServiceProcess
                 {
                     UseShellExecute = false,
                     RedirectStandardOutput = true,
+                    RedirectStandardError = true,
                     CreateNoWindow = true
                 }))
                 {
