@@ -25,12 +25,14 @@ namespace lordetra.deploy.Windows
             public string UninstallCommand { get; set; }
         }
 
+        private static string UninstallKey(Guid id) =>
+            @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{" + id.ToString().ToUpper() + "}";
+
         public static bool RegisterUninstall(AppInfo info)
         {
             try
             {
-                using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(
-                    @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{" + info.ID.ToString().ToUpper() + "}"))
+                using (var key = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(UninstallKey(info.ID)))
                 {
                     key.SetValue("DisplayName", info.Name ?? "");
                     key.SetValue("Publisher", info.Publisher ?? "");
@@ -55,8 +57,7 @@ namespace lordetra.deploy.Windows
         {
             try
             {
-                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(
-                    @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\{" + id.ToString().ToUpper() + "}", false);
+                Microsoft.Win32.Registry.LocalMachine.DeleteSubKeyTree(UninstallKey(id), false);
                 return true;
             }
             catch (Exception)
