@@ -21,6 +21,7 @@ using Xunit;
 namespace lordetra.tests
 {
     public abstract class TestPluginBase { }
+    public abstract class TestAbstractPlugin : TestPluginBase { }
     public class TestPlugin : TestPluginBase { }
 
     public class LibraryTests
@@ -90,7 +91,7 @@ namespace lordetra.tests
         }
 
         [Fact]
-        public void LoadPluginsReportsMissingFolderAndSkipsForeignKeys()
+        public void LoadPluginsLoadsOnlyValidlySignedPluginsAndSkipsBrokenFiles()
         {
             var missing = Plugins.LoadPlugins("*.dll", "lordetra.tests.TestPluginBase", Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")));
             Assert.Single(missing.Errors);
@@ -98,11 +99,29 @@ namespace lordetra.tests
 
             var folder = Path.Combine(Path.GetTempPath(), "lordetra-mods-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
-            File.Copy(typeof(LibraryTests).Assembly.Location, Path.Combine(folder, "plugin.dll"));
-            var result = Plugins.LoadPlugins("*.dll", "lordetra.tests.TestPluginBase", folder);
-            Assert.Empty(result.Errors);
-            Assert.Empty(result.Loaded);
-            Assert.Null(Plugins.GetAssemblyKey(Path.Combine(folder, "plugin.dll")));
+            var signed = Path.Combine(folder, "plugin.dll");
+            File.Copy(typeof(LibraryTests).Assembly.Location, signed);
+            Assert.NotNull(Plugins.GetAssemblyKey(signed));
+            // the same file with its signature blanked, as a delay-signed build leaves it
+            var unsigned = File.ReadAllBytes(signed);
+            using (var pe = new System.Reflection.PortableExecutable.PEReader(new MemoryStream(unsigned)))
+            {
+                var sn = pe.PEHeaders.CorHeader.StrongNameSignatureDirectory;
+                Assert.True(pe.PEHeaders.TryGetDirectoryOffset(sn, out int offset));
+                Array.Clear(unsigned, offset, sn.Size);
+            }
+            File.WriteAllBytes(Path.Combine(folder, "unsigned.dll"), unsigned);
+            // a managed module without an assembly manifest
+            var asm = AppDomain.CurrentDomain.DefineDynamicAssembly(new AssemblyName("lordetra.multi"), AssemblyBuilderAccess.Save, folder);
+            asm.DefineDynamicModule("lordetra.multi", "lordetra.multi.dll");
+            asm.DefineDynamicModule("nomanifest", "nomanifest.dll").DefineType("Plug", TypeAttributes.Public).CreateType();
+            asm.Save("lordetra.multi.dll");
+
+            // the test classes derive from System.Object, a type of another assembly
+            var result = Plugins.LoadPlugins("*.dll", "System.Object", folder);
+            Assert.Equal(new[] { signed }, result.Loaded);
+            Assert.Single(result.Errors);
+            Assert.Contains("nomanifest.dll", result.Errors[0].Message);
         }
 
         [Fact]

@@ -15,7 +15,7 @@ namespace lordetra.plugins
 
         private readonly Dictionary<string, Assembly> _loaded = new Dictionary<string, Assembly>();
         private readonly static SHA256CryptoServiceProvider _sha256 = new SHA256CryptoServiceProvider();
-        private readonly object _sync = new object();
+        private readonly static object _sync = new object();
 
         public Loader()
         {

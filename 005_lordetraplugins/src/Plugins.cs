@@ -51,14 +51,15 @@ namespace lordetra.plugins
                 foreach (var module in ass.GetModules())
                 {
                     var lst = module.GetTypes().Cast<Type>().Where(tp => tp.IsSubclassOf(def));
-                    try
-                    {
-                        result.AddRange(lst.Select(i => i.Assembly.CreateInstance(i.FullName)));
-                    }
-                    catch (Exception ex)
-                    {
-                        if (Debug) throw ex;
-                    }
+                    foreach (var i in lst)
+                        try
+                        {
+                            result.Add(i.Assembly.CreateInstance(i.FullName));
+                        }
+                        catch (Exception ex)
+                        {
+                            if (Debug) throw ex;
+                        }
                 }
             }
             else if (def.IsInterface)
@@ -131,6 +132,45 @@ namespace lordetra.plugins
             return null;
         }
 
+        /// <summary>
+        /// Проверяет подпись строгого имени файла сборки открытым ключом из её метаданных
+        /// </summary>
+        private static bool VerifyStrongName(string file, System.Reflection.PortableExecutable.PEHeaders headers, byte[] publicKey)
+        {
+            var sn = headers.CorHeader.StrongNameSignatureDirectory;
+            if (publicKey.Length <= 12 || sn.Size == 0 || !headers.TryGetDirectoryOffset(sn, out int offset))
+                return false;
+            byte[] image = File.ReadAllBytes(file);
+            byte[] signature = new byte[sn.Size];
+            Array.Copy(image, offset, signature, 0, sn.Size);
+            Array.Reverse(signature);
+            // Контрольная сумма и запись таблицы сертификатов хешируются нулями, сама подпись пропускается
+            Array.Clear(image, headers.PEHeaderStartOffset + 64, 4);
+            Array.Clear(image, headers.PEHeaderStartOffset + (headers.PEHeader.Magic == System.Reflection.PortableExecutable.PEMagic.PE32Plus ? 144 : 128), 8);
+            using (MemoryStream content = new MemoryStream())
+            {
+                content.Write(image, 0, headers.PEHeaderStartOffset + headers.CoffHeader.SizeOfOptionalHeader + headers.SectionHeaders.Length * 40);
+                foreach (var section in headers.SectionHeaders)
+                {
+                    int start = section.PointerToRawData, end = start + section.SizeOfRawData;
+                    if (offset >= start && offset < end)
+                    {
+                        content.Write(image, start, offset - start);
+                        content.Write(image, offset + sn.Size, end - offset - sn.Size);
+                    }
+                    else
+                        content.Write(image, start, section.SizeOfRawData);
+                }
+                string alg = BitConverter.ToInt32(publicKey, 4) switch { 0x800C => "SHA256", 0x800D => "SHA384", 0x800E => "SHA512", _ => "SHA1" };
+                using (var rsa = new System.Security.Cryptography.RSACryptoServiceProvider())
+                using (var hash = System.Security.Cryptography.HashAlgorithm.Create(alg))
+                {
+                    rsa.ImportCspBlob(publicKey.Skip(12).ToArray());
+                    return rsa.VerifyHash(hash.ComputeHash(content.ToArray()), System.Security.Cryptography.CryptoConfig.MapNameToOID(alg), signature);
+                }
+            }
+        }
+
         public static string GetAssemblyKey(string filename)
         {
             bool isopend = true;
@@ -184,44 +224,55 @@ namespace lordetra.plugins
                     }
 
                     bool ok = false;
-                    if (pe.HasMetadata)
-                        if (pe.PEHeaders.IsDll)
-                        {
-                            MetadataReader metadataReader = pe.GetMetadataReader();
-                            string key = FormatPublicKeyToken(metadataReader.GetAssemblyDefinition().PublicKey, metadataReader);
-                            if ((key != null) && (key == key_core))
+                    try
+                    {
+                        if (pe.HasMetadata)
+                            if (pe.PEHeaders.IsDll)
                             {
-                                foreach (TypeDefinitionHandle typeHandle in metadataReader.TypeDefinitions)
+                                MetadataReader metadataReader = pe.GetMetadataReader();
+                                string key = FormatPublicKeyToken(metadataReader.GetAssemblyDefinition().PublicKey, metadataReader);
+                                if ((key != null) && (key == key_core) && VerifyStrongName(file, pe.PEHeaders, metadataReader.GetBlobBytes(metadataReader.GetAssemblyDefinition().PublicKey)))
                                 {
-                                    TypeDefinition type = metadataReader.GetTypeDefinition(typeHandle);
-                                    string typename = metadataReader.GetString(type.Name);
-                                    if (type.BaseType.Kind == HandleKind.TypeReference)
+                                    foreach (TypeDefinitionHandle typeHandle in metadataReader.TypeDefinitions)
                                     {
-                                        TypeReference typeref = metadataReader.GetTypeReference((TypeReferenceHandle)type.BaseType);
-                                        string basetypename = metadataReader.GetString(typeref.Name).ToLower();
-                                        string basetypens = metadataReader.GetString(typeref.Namespace).ToLower();
-                                        if (baseclass.ToLower() == basetypens + "." + basetypename)
+                                        TypeDefinition type = metadataReader.GetTypeDefinition(typeHandle);
+                                        string typename = metadataReader.GetString(type.Name);
+                                        if (type.BaseType.Kind == HandleKind.TypeReference)
                                         {
-                                            ok = true;
-                                            break;
+                                            TypeReference typeref = metadataReader.GetTypeReference((TypeReferenceHandle)type.BaseType);
+                                            string basetypename = metadataReader.GetString(typeref.Name).ToLower();
+                                            string basetypens = metadataReader.GetString(typeref.Namespace).ToLower();
+                                            if (baseclass.ToLower() == basetypens + "." + basetypename)
+                                            {
+                                                ok = true;
+                                                break;
+                                            }
                                         }
                                     }
                                 }
-                            }
-                            if (ok)
-                            {
-                                try
+                                if (ok)
                                 {
-                                    var z = Assembly.LoadFile(file);
-                                    res.Loaded.Add(file);
+                                    try
+                                    {
+                                        var z = Assembly.LoadFile(file);
+                                        res.Loaded.Add(file);
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        res.Errors.Add(new Exception(Path.GetFileNameWithoutExtension(file) + ": " + e.Message, e));
+                                    }
                                 }
-                                catch (Exception e)
-                                {
-                                    res.Errors.Add(new Exception(Path.GetFileNameWithoutExtension(file) + ": " + e.Message, e));
-                                }
+                                metadataReader = null;
                             }
-                            metadataReader = null;
-                        }
+                    }
+                    catch (Exception e)
+                    {
+                        res.Errors.Add(new Exception("Ошибка при загрузке: " + file + ": " + e.Message, e));
+                    }
+                    finally
+                    {
+                        pe.Dispose();
+                    }
                 }
             }
             else

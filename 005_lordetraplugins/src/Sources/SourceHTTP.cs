@@ -52,7 +52,7 @@ namespace lordetra.plugins.Sources
             foreach (var item in Directory.GetFiles(CacheFolder, "*.dll", SearchOption.AllDirectories))
             {
                 var z = new LoadedItem(item);
-                _localcache.Add(z.key, z);
+                _localcache[z.key] = z;
             }
         }
 
@@ -99,6 +99,10 @@ namespace lordetra.plugins.Sources
                 {
                     _failed.Add(key);
                 }
+                finally
+                {
+                    client.Dispose();
+                }
                 if (bin != null)
                 {
                     try
@@ -114,7 +118,6 @@ namespace lordetra.plugins.Sources
                 else
                     _failed.Add(key);
 
-                client.Dispose();
                 client = null;
             }
             return assembly;
