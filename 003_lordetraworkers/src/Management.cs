@@ -174,9 +174,8 @@ namespace lordetra.workers
             }
             else if (RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Linux))
             {
-                // Checks the unit file under the name exactly as given. InstallLinux writes the
-                // file with a lower-cased name, so a name containing capitals is not found here.
-                res = File.Exists("/etc/systemd/system/" + name + ".service");
+                // Checks the unit file under the lower-cased name, as InstallLinux writes it.
+                res = File.Exists("/etc/systemd/system/" + name.ToLower() + ".service");
             }
 
             return res;
@@ -271,14 +270,15 @@ namespace lordetra.workers
 
             try
             {
-                System.Diagnostics.Process e = System.Diagnostics.Process.Start(info);
+                using (System.Diagnostics.Process e = System.Diagnostics.Process.Start(info))
+                {
+                    _lastoutput = e.StandardOutput.ReadToEnd();
+                    // Standard output is read to the end before waiting, so a full output pipe cannot
+                    // block the child. The wait is capped at 30 seconds.
+                    e.WaitForExit(30000);
 
-                _lastoutput = e.StandardOutput.ReadToEnd();
-                // Standard output is read to the end before waiting, so a full output pipe cannot
-                // block the child. The wait is capped at 30 seconds.
-                e.WaitForExit(30000);
-
-                return e.ExitCode == 0;
+                    return e.ExitCode == 0;
+                }
             }
             catch(Exception e)
             {
@@ -360,12 +360,12 @@ namespace lordetra.workers
 
         static bool StartLinux(string name)
         {
-            return ExecuteLin("start " + name);
+            return ExecuteLin("start " + name.ToLower());
         }
 
         static bool StopLinux(string name)
         {
-            return ExecuteLin("stop " + name);
+            return ExecuteLin("stop " + name.ToLower());
         }
 
         /// <summary>
@@ -374,20 +374,22 @@ namespace lordetra.workers
         /// </summary>
         static bool ExecuteLin(string command)
         {
-            var proc = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("/usr/bin/systemctl", command));
-            proc.WaitForExit();
+            using (var proc = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("/usr/bin/systemctl", command)))
+            {
+                proc.WaitForExit();
 
-            return proc.ExitCode == 0;
+                return proc.ExitCode == 0;
+            }
         }
 
         static bool InstallLinux(ServiceInfo service)
         {
-            // The unit file and the systemctl commands use the lower-cased name. Delete, Start and
-            // Stop use the name exactly as passed to them.
+            // The unit file and the systemctl commands use the lower-cased name, as do Installed,
+            // Delete, Start and Stop.
             string servicefilename = service.Name.ToLower();
             string srvfilepath = "/etc/systemd/system/" + servicefilename + ".service";
-            // Runs as root and starts after the network target. RestartSec only sets the delay; no
-            // Restart= line is written.
+            // Runs as root and starts after the network target; restarted after a failure once
+            // RestartSec has passed.
             string description = string.Format(
                 "[Unit]\n" +
                 "Description={0}\n" +
@@ -397,6 +399,7 @@ namespace lordetra.workers
                 "Type=simple\n" +
                 "ExecStart={1} {2}\n" +
                 "User=root\n" +
+                "Restart=on-failure\n" +
                 "RestartSec={3}\n" +
                 "\n" +
                 "[Install]\n" +
@@ -412,14 +415,17 @@ namespace lordetra.workers
                 }
 
                 // Writing under /etc/systemd/system needs root. Any exception here makes the
-                // install return false without setting LastException.
+                // install return false and is kept in LastException.
                 File.WriteAllText(srvfilepath, description, Encoding.UTF8);
 
                 // enable service
                 if (ExecuteLin("enable " + servicefilename))
                     return true;
             }
-            catch {}
+            catch (Exception e)
+            {
+                _error = e;
+            }
 
             return false;
         }
@@ -428,10 +434,10 @@ namespace lordetra.workers
         {
             // The unit file is deleted only after a successful disable. A missing unit file also
             // leads to false.
-            if (ExecuteLin("disable " + name))
+            if (ExecuteLin("disable " + name.ToLower()))
             {
                 //*  после отключения удалить профиль службы если он есть
-                string profilepath = "/etc/systemd/system/" + name + ".service";
+                string profilepath = "/etc/systemd/system/" + name.ToLower() + ".service";
                 if (File.Exists(profilepath))
                 {
                     try
