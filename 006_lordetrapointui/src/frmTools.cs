@@ -39,9 +39,9 @@ namespace lordetra.point.ui {
       Point p = point.X == 0 && point.Y == 0 ? Cursor.Position : point;
       var screen = Screen.FromPoint(p);
       var wa = screen.WorkingArea;
-      this.Top = wa.Height - this.Height;
+      this.Top = wa.Bottom - this.Height;
       this.Left = p.X - this.Width / 2;
-      if (this.Left + this.Width > wa.Width) this.Left = wa.Width - this.Width;
+      if (this.Left + this.Width > wa.Right) this.Left = wa.Right - this.Width;
     }
     public void ShowTools(Point point) {
       Reposition(point);

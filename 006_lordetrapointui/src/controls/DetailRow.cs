@@ -122,7 +122,7 @@ namespace lordetra.point.ui.controls
                 // thread.
                 _checktimer = new System.Threading.Timer(UpdateService, null, 1000, 1000);
 
-                RefreshServiceStatus();
+                UpdateService();
             }
         }
 
@@ -130,12 +130,12 @@ namespace lordetra.point.ui.controls
         {
             try
             {
-                // Runs on a thread-pool timer thread, so the refresh is marshalled to the UI
-                // thread. If the service does not exist (Windows error 1060), the controller and
-                // timer are dropped, and the next refresh hides the status icon.
+                // Runs on a thread-pool timer thread (and once from InitService), so the refresh is
+                // marshalled to the UI thread. If the service does not exist (Windows error 1060), the
+                // controller and timer are dropped, and the next refresh hides the status icon.
                 UI.Invoke(new Action(RefreshServiceStatus));
             }
-            catch (System.ComponentModel.Win32Exception ex) when (ex.NativeErrorCode == 1060)
+            catch (InvalidOperationException ex) when ((ex.InnerException as System.ComponentModel.Win32Exception)?.NativeErrorCode == 1060)
             {
                 _controller?.Dispose();
                 _controller = null;

@@ -152,7 +152,7 @@ namespace lordetra.point.ui.controls
             // shows only when both groups are hidden.
             grpInstalled.Visible = grpInstalled.Controls.Count > 0;
             grpAvailable.Visible = grpAvailable.Controls.Count > 0;
-            lblNoData.Visible = !grpAvailable.Visible & !grpInstalled.Visible;
+            lblNoData.Visible = grpAvailable.Controls.Count == 0 & grpInstalled.Controls.Count == 0;
         }
         private void ToolsMainList_Disposed(object sender, EventArgs e)
         {

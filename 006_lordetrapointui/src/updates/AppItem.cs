@@ -20,7 +20,7 @@ namespace lordetra.point.ui.updates
 		UpdateApp _app;
 
 		/// <summary>
-		/// Holds null when the app has no logo; Draw renders it without a null check.
+		/// Holds null when the app has no logo; Draw then leaves the logo out.
 		/// </summary>
 		SvgImage _image;
 
@@ -102,16 +102,17 @@ namespace lordetra.point.ui.updates
 			}
 
 			//логотип приложения
-			Image logo = _image.Render(null);
+			Image logo = _image?.Render(null);
 
 			//отступы и позиция иконки
-			int indent = (e.Bounds.Height - logo.Height) / 2;
+			int indent = (e.Bounds.Height - (logo?.Height ?? 0)) / 2;
 			// Text starts after the logo plus the same margin on both sides of it.
-			int xx = indent + logo.Width + indent;
+			int xx = e.Bounds.Left + indent + (logo?.Width ?? 0) + indent;
 			int top = e.Bounds.Top + indent;
 			
-			// The logo's x is the margin alone, not offset by e.Bounds.Left.
-			g.DrawImageUnscaled(logo, indent, top);
+			// The logo's x is the margin from the cell's left edge; the rendered bitmap is released after drawing.
+			if (logo != null) g.DrawImageUnscaled(logo, e.Bounds.Left + indent, top);
+			logo?.Dispose();
 
 			SizeF titleSz = g.MeasureString(Title, _title);
 			SizeF versionSz = g.MeasureString(Version, _version);
