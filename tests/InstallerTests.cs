@@ -76,6 +76,13 @@ namespace lordetra.tests
                 Assert.Contains("Программа установки устарела и не может быть использована", run.Output);
                 Assert.False(File.Exists(Path.Combine(Bin, "demo.txt")));
 
+                // a task that fails leaves the app unsaved and the install unfinished
+                Directory.CreateDirectory(Path.Combine(server.Folder, "deploy", "broken"));
+                File.WriteAllText(Path.Combine(server.Folder, "deploy", "broken", "index.html"), profile.Replace("/demo/demo.txt", "/demo/missing.txt"));
+                run.Run("/silent /source " + server.Url + " /id broken");
+                Assert.DoesNotContain("Installation complete", run.Output);
+                Assert.False(File.Exists(Path.Combine(InstallerRun.DeployRoot, "bootstrap", "installed", "broken.xml")));
+
                 run.Run("/silent /source " + server.Url);
                 Assert.Contains("Не указан идентификатор приложения", run.Output);
             }

@@ -107,8 +107,8 @@ namespace lordetra.installer
 
 
         /// <summary>
-        /// Handles one task per pass; the first failure stops the loop, and after the loop the script
-        /// is saved (deleted in uninstall mode) and the store folder cleared.
+        /// Handles one task per pass; the first failure stops the loop and ends the queue. After a
+        /// full pass the script is saved (deleted in uninstall mode) and the store folder cleared.
         /// </summary>
         private static void QueueParser()
         {
@@ -204,6 +204,8 @@ namespace lordetra.installer
 
             }
 
+            if (_exception != null)
+                return;
 
             try
             {

@@ -44,7 +44,7 @@ namespace lordetra.installer
                     // A locked file is moved aside under a temp-style name in the same folder so
                     // the download can use the original path.
                     var dest = Path.GetDirectoryName(destination);
-                    dest = Path.Combine(dest, Path.GetFileName(Path.GetTempFileName()));
+                    dest = Path.Combine(dest, Path.GetRandomFileName());
 
                     log.Warning("File busy. Try to move to: " + dest);
 

@@ -58,6 +58,10 @@ namespace lordetra.installer {
 				InstallationQueue.Complete += () => {
 					_event.Set();
 				};
+				InstallationQueue.Error += ex => {
+					Utils.SetExitCode(1);
+					_event.Set();
+				};
 
 				new Thread(StartInstallation) { IsBackground = false, Name = "installation_process" }.Start();
 			}
@@ -75,7 +79,8 @@ namespace lordetra.installer {
 			Log.Info("Installation process started...");
 
 			_event.Wait();
-			Log.Success("Installation complete...");
+			if(Environment.ExitCode == 0)
+				Log.Success("Installation complete...");
 			Task.Delay(1000).Wait();
 		}
 
@@ -100,9 +105,9 @@ namespace lordetra.installer {
 								if(args.Length > i + 1) {
 									try {
 										FileStream file = File.Open(args[i + 1], FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
-										file.Seek(-512, SeekOrigin.End);
 										string buf = "";
 										using(StreamReader reader = new StreamReader(file)) {
+											file.Seek(-512, SeekOrigin.End);
 											buf = reader.ReadToEnd();
 										}
 										if(buf.IndexOf("%/") > 0 && buf.IndexOf("/%") > 0) {
@@ -128,7 +133,11 @@ namespace lordetra.installer {
 							}
 							break;
 						case "/id": {
-								Config.AppID = args[i + 1];
+								if(args.Length > i + 1) {
+									Config.AppID = args[i + 1];
+								} else {
+									logger.Warning("AppID not specified");
+								}
 							}
 							break;
 						case "/recovery": {

@@ -77,15 +77,17 @@ namespace lordetra.installer {
 			info.UseShellExecute = false;
 			info.CreateNoWindow = true;
 
-			Process? process = Process.Start(info);
-			if(process != null) {
-				process.WaitForExit();
-				InstallationQueue.SwitchProgress(false);
+			try {
+				using Process? process = Process.Start(info);
+				if(process != null) {
+					process.WaitForExit();
 
-				return process.ExitCode;
+					return process.ExitCode;
+				}
+				return -1;
+			} finally {
+				InstallationQueue.SwitchProgress(false);
 			}
-			InstallationQueue.SwitchProgress(false);
-			return -1;
 		}
 
 		public static string OSType() {
@@ -128,7 +130,7 @@ namespace lordetra.installer {
 				return true;
 			} catch {
 				try {
-					string temp = Path.Combine(Path.GetDirectoryName(path) ?? string.Empty, Path.GetTempFileName());
+					string temp = Path.Combine(Path.GetDirectoryName(path) ?? string.Empty, Path.GetRandomFileName());
 					File.Move(path, temp);
 					return true;
 				} catch {

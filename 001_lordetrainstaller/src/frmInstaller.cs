@@ -83,7 +83,7 @@ public class frmInstaller : Form
             try
             {
                 using var ms = new MemoryStream(obj);
-                var bm = (Bitmap) Image.FromStream(ms);
+                using var bm = (Bitmap) Image.FromStream(ms);
                 ChangeLogo(bm);
             }
             catch

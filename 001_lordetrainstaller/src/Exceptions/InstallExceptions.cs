@@ -28,6 +28,11 @@ namespace lordetra.installer.Exceptions {
 		}
 	}
 
+	class InstallCPPException: Exception {
+		public InstallCPPException(string title) : base("Ошибка установки " + title) {
+		}
+	}
+
 	class InstallNetrameworkException: Exception {
 		public InstallNetrameworkException(string version) : base("Ошибка установки .NET Framework " + version) {
 		}

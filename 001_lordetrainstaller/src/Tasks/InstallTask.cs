@@ -68,7 +68,7 @@ namespace lordetra.installer.Tasks {
 						fullpath = Config.Root;
 					}
 
-					if(Directory.Exists(fullpath)) {
+					if(!Directory.Exists(fullpath)) {
 						Directory.CreateDirectory(fullpath);
 					}
 				}

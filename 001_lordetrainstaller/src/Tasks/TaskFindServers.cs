@@ -26,7 +26,8 @@ namespace lordetra.installer.Tasks {
 			try {
 				string url = Config.GlobalCatalog ?? "https://repo.deploy.example";
 
-				string check = new HttpClient() { Timeout = TimeSpan.FromSeconds(5) }.GetStringAsync(url + "/deploy/" + Config.AppID + "/").Result;
+				using var client = new HttpClient() { Timeout = TimeSpan.FromSeconds(5) };
+				string check = client.GetStringAsync(url + "/deploy/" + Config.AppID + "/").Result;
 
 				sources.Add(new Source() {
 					Title = "Глобальные службы развертывания Пример Софт",

@@ -8,7 +8,7 @@ namespace lordetra.installer.Tasks {
 		}
 
 		public override string Title {
-			get;
+			get => "Настройка Firewall";
 		}
 
 		public override bool Installed() {
@@ -50,9 +50,10 @@ namespace lordetra.installer.Tasks {
 				args.Add("name=\"" + Quote(_element["title"].InnerText) + "\"");
 
 				start.Arguments = GetArgs(args);
-				Process where = Process.Start(start);
-				string stdout = where.StandardOutput.ReadToEnd();
-				where.WaitForExit();
+				using(Process where = Process.Start(start)) {
+					string stdout = where.StandardOutput.ReadToEnd();
+					where.WaitForExit();
+				}
 
 				args.Clear();
 				args.Add("advfirewall");
@@ -75,9 +76,10 @@ namespace lordetra.installer.Tasks {
 				}
 
 				start.Arguments = GetArgs(args);
-				Process where1 = Process.Start(start);
-				string stdout1 = where1.StandardOutput.ReadToEnd();
-				where1.WaitForExit();
+				using(Process where1 = Process.Start(start)) {
+					string stdout1 = where1.StandardOutput.ReadToEnd();
+					where1.WaitForExit();
+				}
 			}
 		}
 	}

@@ -49,7 +49,7 @@ namespace lordetra.installer.Tasks {
 			string outp = Utils.GetStorePath("logs\\" + target + ".txt");
 			int result = Utils.Execute(filename, "/install /quiet /norestart /log \"" + outp + "\"");
 			if(result != 0)
-				throw new InstallNetCoreException(_major);
+				throw new InstallCPPException(Title);
 		}
 	}
 }

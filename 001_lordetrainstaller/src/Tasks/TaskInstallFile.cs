@@ -18,14 +18,14 @@ namespace lordetra.installer.Tasks {
 
 		internal TaskInstallFile(XmlElement? element, string root) : base(element) {
 			_path = LocalPath();
-			_check = element.GetAttribute("check") ?? "content";
+			_check = string.IsNullOrEmpty(element.GetAttribute("check")) ? "content" : element.GetAttribute("check");
 			_version = element.GetAttribute("version");
 			_source = element["source"].InnerText;
 			_name = Path.GetFileName(_path);
 		}
 
 		public override string Title {
-			get;
+			get => "Копирование файлов";
 		}
 
 		public override bool Installed() {
@@ -43,8 +43,8 @@ namespace lordetra.installer.Tasks {
 			FileInfo dInfo = new FileInfo(dir);
 			var fSecurity = dInfo.GetAccessControl();
 			fSecurity.AddAccessRule(new FileSystemAccessRule(
-						new SecurityIdentifier(WellKnownSidType.WorldSid, null),
-						FileSystemRights.FullControl,
+						new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null),
+						FileSystemRights.Modify,
 						InheritanceFlags.None,
 						PropagationFlags.NoPropagateInherit,
 						AccessControlType.Allow));

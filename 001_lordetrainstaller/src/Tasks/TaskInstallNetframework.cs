@@ -95,7 +95,9 @@ namespace lordetra.installer.Tasks
                 log.Error(ex);
                 throw new InstallDownloadException(ex);
             }
-            Utils.Execute(path, log_args);
+            log_path = Utils.GetStorePath($"logs\\netframework_{_version}_rus.txt");
+            error = Utils.Execute(path, $@"/install /q /norestart /log ""{log_path}""");
+            log.Info($"Language pack return code: {error}");
         }
     }
 }

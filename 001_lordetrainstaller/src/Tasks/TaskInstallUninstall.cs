@@ -39,7 +39,7 @@ namespace lordetra.installer.Tasks
             note.ID               = Config.AppGuid;
             note.Source           = Config.Bootstrap;
             if (_element["phone"]    != null) note.SupportPhone      = _element["phone"].InnerText;
-            if (_element["comments"] != null) note.SupportPhone      = _element["comments"].InnerText;
+            if (_element["comments"] != null) note.Comments          = _element["comments"].InnerText;
             if (_element["uninstall"] != null)
             {
                 note.UninstallCommand = _element["uninstall"].InnerText;

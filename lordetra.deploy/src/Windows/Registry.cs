@@ -22,6 +22,7 @@ namespace lordetra.deploy.Windows
             public Version Version { get; set; }
             public string Source { get; set; }
             public string SupportPhone { get; set; }
+            public string Comments { get; set; }
             public string UninstallCommand { get; set; }
         }
 
@@ -43,6 +44,7 @@ namespace lordetra.deploy.Windows
                     key.SetValue("DisplayVersion", info.Version?.ToString() ?? "");
                     key.SetValue("InstallSource", info.Source ?? "");
                     key.SetValue("HelpTelephone", info.SupportPhone ?? "");
+                    key.SetValue("Comments", info.Comments ?? "");
                     key.SetValue("UninstallString", info.UninstallCommand ?? "");
                 }
                 return true;
