@@ -31,10 +31,17 @@ namespace lordetra.tests
                     answer.Add(new Pong { Text = "re:" + ping.Text });
                     answer.Do();
                 });
+                // a handler may remove itself while it runs
+                var pongs = 0;
+                lordetra.transport.coordinator.Coordinator.CoordinatorAction once = null;
+                once = (source, packet) => { Interlocked.Increment(ref pongs); pool.Coordinator.Remove(typeof(Pong), once); };
+                pool.Coordinator.Add(typeof(Pong), once);
+                pool.SetBuffers(131072);
                 pool.Start();
 
                 client.ConnectTCP("127.0.0.1:" + port, TestUtil.Key, TestUtil.IV);
                 Assert.True(TestUtil.WaitFor(() => client.IsConnected && pool.Connections.Count == 1));
+                Assert.Throws<lordetra.transport.exceptions.IPCAlreadyConnectedException>(() => client.ConnectTCP("127.0.0.1:" + port, TestUtil.Key, TestUtil.IV));
 
                 client.Send(new Ping { Text = "hello" });
                 Assert.True(TestUtil.WaitFor(() => received.Contains("hello")));
@@ -42,6 +49,14 @@ namespace lordetra.tests
                 var big = new string('x', 5000) + "end";
                 client.Send(new Ping { Text = big });
                 Assert.True(TestUtil.WaitFor(() => received.Contains(big)));
+
+                client.Send(new Pong { Text = "1" });
+                Assert.True(TestUtil.WaitFor(() => pongs == 1));
+                client.Send(new Pong { Text = "2" });
+                client.Send(new Ping { Text = "after" });
+                Assert.True(TestUtil.WaitFor(() => received.Contains("after")));
+                Thread.Sleep(200);
+                Assert.Equal(1, pongs);
 
                 RequestResult result = null;
                 client.Request(new Ping { Text = "q" }, r => result = r).Wait();
@@ -52,8 +67,17 @@ namespace lordetra.tests
         }
 
         [Fact]
-        public void ClientWithAnotherKeyNeverConnects()
+        public void ClientWithAnotherKeyOrABadEndPointNeverConnects()
         {
+            using (var bad = new IPCClient())
+            {
+                var errors = 0;
+                bad.Error += e => Interlocked.Increment(ref errors);
+                bad.ConnectTCP("127.0.0.1:port", TestUtil.Key, TestUtil.IV);
+                Assert.True(TestUtil.WaitFor(() => errors > 0));
+                Assert.False(bad.IsConnected);
+            }
+
             var port = TestUtil.FreePort();
             using (var pool = new ServerPool(new IPEndPoint(IPAddress.Loopback, port), TestUtil.Key, TestUtil.IV))
             using (var client = new IPCClient())
@@ -125,6 +149,34 @@ namespace lordetra.tests
             var large = Enumerable.Range(0, 5000).Select(i => (byte)(i % 7)).ToArray();
             Assert.Equal(large, ((DataBytes)Decode(new DataBytes(large))).GetBuffer());
             Assert.Equal("строка", ((DataString)Decode(new DataString("строка"))).Value);
+            using (var buffer = new BinaryBuffer(64))
+            {
+                buffer.Add("строка");
+                Assert.Equal("строка", new BinaryBuffer(buffer.GetBytes()).GetString());
+            }
+        }
+
+        [Fact]
+        public void UdpPoolKeepsOneConnectionPerEndPoint()
+        {
+            int port;
+            using (var probe = new System.Net.Sockets.UdpClient(new IPEndPoint(IPAddress.Loopback, 0))) port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+            var pool = new lordetra.transport.udp.ServerPool(new IPEndPoint(IPAddress.Loopback, port), TestUtil.Key, TestUtil.IV);
+            // Start runs the receive loop until Stop
+            new Thread(() => { try { pool.Start(); } catch (Exception) { } }) { IsBackground = true }.Start();
+            using (var a = new System.Net.Sockets.UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            using (var b = new System.Net.Sockets.UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+            {
+                var size = BitConverter.GetBytes(16);
+                Thread.Sleep(200);
+                a.Send(size, size.Length, new IPEndPoint(IPAddress.Loopback, port));
+                a.Send(size, size.Length, new IPEndPoint(IPAddress.Loopback, port));
+                b.Send(size, size.Length, new IPEndPoint(IPAddress.Loopback, port));
+                Assert.True(TestUtil.WaitFor(() => pool.Connections.Count == 2));
+                Thread.Sleep(200);
+                Assert.Equal(2, pool.Connections.Count);
+            }
+            pool.Stop();
         }
     }
 }

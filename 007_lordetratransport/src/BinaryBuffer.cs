@@ -173,12 +173,12 @@ namespace lordetra.transport
         }
 
         /// <summary>
-        /// Written as a 4-byte byte count followed by UTF-16 bytes, while GetString decodes UTF-8;
-        /// "ab" is written as length 4 with 4 bytes.
+        /// Written as a 4-byte byte count followed by UTF-8 bytes, as GetString decodes them;
+        /// "ab" is written as length 2 with 2 bytes.
         /// </summary>
         public void Add(string datastr)
         {
-            var s = Encoding.Unicode.GetBytes(datastr);
+            var s = Encoding.UTF8.GetBytes(datastr);
             Add(BitConverter.GetBytes(s.Length));
             Add(s);
             s = null;

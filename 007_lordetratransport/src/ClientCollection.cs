@@ -99,20 +99,21 @@ namespace lordetra.transport
         }
 
         /// <summary>
-        /// The key check happens before the write lock, so two concurrent adds of one ID can make
-        /// Dictionary.Add throw.
+        /// The key check happens under the write lock, so two concurrent adds of one ID add it once.
         /// </summary>
         public void Add(ClientConnection client)
         {
-            if (!Connections.ContainsKey(client.Params.ClientID))
+            _sync.EnterWriteLock();
+            var added = !Connections.ContainsKey(client.Params.ClientID);
+            if (added)
             {
-                _sync.EnterWriteLock();
-
                 client.InPacket += ClientInPacket;
                 Connections.Add(client.Params.ClientID, client);
+            }
+            _sync.ExitWriteLock();
 
-                _sync.ExitWriteLock();
-
+            if (added)
+            {
                 ClientAdd?.Invoke(client);
             }
         }
@@ -159,6 +160,7 @@ namespace lordetra.transport
         {
             _pool.ClientDisconnected -= _pool_ClientDisconnected;
             _pool.ClientConnected -= _pool_ClientConnected;
+            _pool.ClientError -= _pool_ClientError;
 
             _sync.EnterReadLock();
             foreach (var client in Connections.Values)

@@ -217,9 +217,9 @@ namespace lordetra.transport
         protected bool CheckRequests(ITransport source, DataPacket packet)
         {            
             RequestItem item = null;
-            // This locks on the list object, while Request adds and removes under _syncreq; the
-            // two guards are separate.
-            lock (_requests)
+            // The same guard as Request's adds and removes.
+            _syncreq.EnterWriteLock();
+            try
             {
                 foreach (var i in _requests)
                 {
@@ -230,6 +230,10 @@ namespace lordetra.transport
                         break;
                     }
                 }
+            }
+            finally
+            {
+                _syncreq.ExitWriteLock();
             }
 
             if (item != null)

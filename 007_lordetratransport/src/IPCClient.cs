@@ -73,7 +73,7 @@ namespace lordetra.transport
         /// Throws if already connected. Otherwise it retries Connect in a loop until one call
         /// returns without throwing or the client is disposed.
         /// </summary>
-        public async void ConnectTCP(string point, string key, string iv)
+        public void ConnectTCP(string point, string key, string iv)
         {
             if (IsConnected) throw new IPCAlreadyConnectedException();
             
@@ -81,7 +81,7 @@ namespace lordetra.transport
             _point = point;
             _key = key;
             _iv = iv;
-            await Task.Run(() =>
+            Task.Run(() =>
             {
                 while (!_disposed)
                 {
@@ -118,7 +118,7 @@ namespace lordetra.transport
         /// <summary>
         /// Tears down any previous Client and waits ReconnectDelay ms before building the new one.
         /// </summary>
-        private async void Connect()
+        private void Connect()
         {
             if (Client != null)
             {
@@ -140,7 +140,7 @@ namespace lordetra.transport
             Client.Connected += _client_Connected;
             Client.ConnectionError += _client_ConnectionError;
 
-            await Task.Run(() => 
+            Task.Run(() => 
             {
                 try
                 {
@@ -175,7 +175,14 @@ namespace lordetra.transport
                 Error?.Invoke(e.Exception);
             }           
 
-            Connect();
+            try
+            {
+                Connect();
+            }
+            catch (Exception ex)
+            {
+                Error?.Invoke(ex);
+            }
         }
 
         private void _client_Connected(object sender, Client.ConnectedArgs e)

@@ -187,10 +187,18 @@ namespace lordetra.transport
 
                     if (!wait)
                     {
-                        // Cleared before waiting, so the next Enqueue sets _run again.
-                        _busy = false;
-                        _run.Wait();  // ждем вброса задачи в очередь
-                        if(!_disposed) _run.Reset();
+                        // Cleared under the enqueue lock before waiting, so the next Enqueue sets
+                        // _run again; a packet queued since the spin is handled without waiting.
+                        lock (_tasks)
+                        {
+                            wait = _tasks.Count > 0;
+                            _busy = wait;
+                        }
+                        if (!wait)
+                        {
+                            _run.Wait();  // ждем вброса задачи в очередь
+                            if(!_disposed) _run.Reset();
+                        }
                     }
                 }
             }

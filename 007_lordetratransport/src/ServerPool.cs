@@ -207,7 +207,11 @@ namespace lordetra.transport
                         {
                             packet.Header.PointID = Guid.Empty;
                             packet.Header.Index = 0;
-                            p.Send(packet);
+                            try
+                            {
+                                p.Send(packet);
+                            }
+                            catch { }
                         }
                         _sync.ExitReadLock();
                     }

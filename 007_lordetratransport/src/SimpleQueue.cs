@@ -9,11 +9,13 @@ namespace lordetra.transport
         private bool _busy = false;
         private ConcurrentQueue<EventWaitHandle> _queue = new ConcurrentQueue<EventWaitHandle>();
 
-        private void ToWait()
+        /// <summary>
+        /// The waiter owns its handle and disposes it once released.
+        /// </summary>
+        private void ToWait(EventWaitHandle evw)
         {
-            EventWaitHandle evw = new EventWaitHandle(false,EventResetMode.AutoReset);
-            _queue.Enqueue(evw);
             evw.WaitOne();
+            evw.Dispose();
         }
 
         public async Task BeginAsync()
@@ -23,11 +25,21 @@ namespace lordetra.transport
 
         public void Begin()
         {
-            if (_busy)
+            EventWaitHandle evw = null;
+            // The check and the enqueue share End's lock, so no release falls between them.
+            lock (_queue)
             {
-                ToWait();
+                if (_busy)
+                {
+                    evw = new EventWaitHandle(false, EventResetMode.AutoReset);
+                    _queue.Enqueue(evw);
+                }
+                else _busy = true;
             }
-            else _busy = true;
+            if (evw != null)
+            {
+                ToWait(evw);
+            }
         }
 
         public async Task EndAsync()
@@ -40,14 +52,16 @@ namespace lordetra.transport
             if (Delay > 0)
                 Thread.Sleep(Delay);
 
-            if (_queue.TryDequeue(out EventWaitHandle evw))
+            lock (_queue)
             {
-                evw.Set();
-                evw.Dispose();
-            }
-            else
-            {
-                _busy = false;
+                if (_queue.TryDequeue(out EventWaitHandle evw))
+                {
+                    evw.Set();
+                }
+                else
+                {
+                    _busy = false;
+                }
             }
         }
 

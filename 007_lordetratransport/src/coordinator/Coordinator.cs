@@ -123,7 +123,10 @@ namespace lordetra.transport.coordinator
             // with no lock.
             _disposed = true;
             _queue?.Dispose();
+            // The write lock waits for a Parse or Remove still holding the read lock.
+            _sync.EnterWriteLock();
             _entries.Clear();
+            _sync.ExitWriteLock();
             _sync.Dispose();
         }
 
@@ -150,11 +153,11 @@ namespace lordetra.transport.coordinator
             {
                 _entries.Add(key, new CoordinatorEntry());
             }
+            var entry = _entries[key];
             _sync.ExitWriteLock();
 
-            // The entry is read after the write lock is released; it is found again by key, and
-            // adding to the entry is guarded by the entry's own lock.
-            _entries[key].Add(action);
+            // Adding to the entry is guarded by the entry's own lock.
+            entry.Add(action);
         }
 
         /// <summary>

@@ -68,11 +68,12 @@ namespace lordetra.transport.coordinator
         /// <param name="packet">Необработанная строка</param>
         public void Run(ITransport source,  DataClass packet)
         {
-            // Holding the read lock while handlers run means that Add and Remove on this entry
-            // wait until the run ends, and a handler that calls them on the same entry would need
-            // the write lock while it holds the read lock.
+            // The handlers run on a copy taken under the read lock, so a handler may add or remove
+            // handlers of this entry.
             _sync.EnterReadLock();
-            foreach (var action in _actions)
+            var actions = _actions.ToArray();
+            _sync.ExitReadLock();
+            foreach (var action in actions)
             {
                 try
                 {
@@ -82,12 +83,10 @@ namespace lordetra.transport.coordinator
                 {
                     if (Config.Debug)
                     {
-                        _sync.ExitReadLock();
                         throw;
                     }
                 }
             }
-            _sync.ExitReadLock();
         }
     }
 }

@@ -222,11 +222,15 @@ namespace lordetra.transport.io
 							int decryptcount = _decryptor.TransformBlock(_buffer, offset, packetsize, _buffer, offset);
 							try
 							{
-								// If the handler throws, the loop exits without disposing, and no
-								// further frames are parsed.
+								// If the handler throws, the stream is reported unusable, as
+								// for a bad frame size, and parsing stops.
 								Handler(_buffer, offset, decryptcount);
 							}
-							catch { return; }
+							catch
+							{
+								_reader(null, 0, 0);
+								break;
+							}
 						}
 
 						// The buffer shrinks back once it is more than 10% over its original size.

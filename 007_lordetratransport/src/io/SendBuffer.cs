@@ -158,10 +158,11 @@ namespace lordetra.transport.io
 					FlushOverflow();
 				}
 
+				// The rest goes after any partial block that the flush moved to the front.
 				if (count > 0)
 				{
-					Buffer.BlockCopy(data, data.Length - count, _buffer, 0, count);
-					_offset = count;
+					Buffer.BlockCopy(data, data.Length - count, _buffer, _offset, count);
+					_offset += count;
 				}
 			}
 			else
@@ -197,7 +198,7 @@ namespace lordetra.transport.io
 			// PaddingMode.Zeros.
 			if (padded > 0) Add(new byte[_encryptor.InputBlockSize - padded]);
 
-			_encryptor.TransformBlock(_buffer, offset, _offset - offset, _buffer, offset);
+			if (_offset > offset) _encryptor.TransformBlock(_buffer, offset, _offset - offset, _buffer, offset);
 
 			DoFlush();
 
@@ -216,7 +217,7 @@ namespace lordetra.transport.io
 			// front.
 			int sendsize = ((_offset - offset) / _encryptor.InputBlockSize) * _encryptor.InputBlockSize;
 
-			_encryptor.TransformBlock(_buffer, offset, sendsize, _buffer, offset);
+			if (sendsize > 0) _encryptor.TransformBlock(_buffer, offset, sendsize, _buffer, offset);
 
 			_flusher(_buffer, 0, sendsize + offset);
 

@@ -144,9 +144,14 @@ namespace lordetra.transport.proxy
 			// read lock.
 			if (Rules.Count == 0) return false;
 			_sync.EnterReadLock();
-			var Ret = Rules.Any(i => i.Match(packet, this, direction));
-			_sync.ExitReadLock();
-			return Ret;
+			try
+			{
+				return Rules.Any(i => i.Match(packet, this, direction));
+			}
+			finally
+			{
+				_sync.ExitReadLock();
+			}
 		}
 
 		/// <summary>

@@ -27,7 +27,8 @@ namespace lordetra.transport.services
         /// <returns></returns>
         public static byte[] LZ4Decode(byte[] data, int sourcelength = 0)
         {
-            byte[] target = new byte[sourcelength];
+            // An unknown size gets room for LZ4's largest ratio, 255 to 1.
+            byte[] target = new byte[sourcelength > 0 ? sourcelength : data.Length * 255];
             var len = LZ4Codec.Decode(data, 0, data.Length, target, 0, target.Length);
             if (len == -1)
             {

@@ -44,7 +44,9 @@ namespace lordetra.transport.tcp
             {
                 try
                 {
-                    address = Dns.GetHostAddresses(parts[0])[0];
+                    // The socket is IPv4, so the first IPv4 address of the host is used.
+                    address = Array.Find(Dns.GetHostAddresses(parts[0]), a => a.AddressFamily == AddressFamily.InterNetwork);
+                    if (address == null) throw new ArgumentException("host");
                 }
                 catch (Exception e)
                 {

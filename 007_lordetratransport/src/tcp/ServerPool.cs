@@ -34,6 +34,9 @@ namespace lordetra.transport.tcp
 
         public ServerPool SetBuffers(int size)
         {
+            // Before Start the size is kept for Start to apply.
+            BufferSize = size;
+            if (_listner == null) return this;
             _listner.Server.SendBufferSize = size;
             _listner.Server.ReceiveBufferSize = size;
             return this;

@@ -8,6 +8,17 @@ namespace lordetra.transport.udp
     public class ClientConnection : lordetra.transport.ClientConnection
     {
         Socket _udp;
+        readonly System.Collections.Concurrent.BlockingCollection<byte[]> _datagrams = new System.Collections.Concurrent.BlockingCollection<byte[]>();
+
+        /// <summary>
+        /// A datagram from this connection's end point, received by the pool on the shared socket
+        /// </summary>
+        internal void Push(byte[] data, int count)
+        {
+            var datagram = new byte[count];
+            Buffer.BlockCopy(data, 0, datagram, 0, count);
+            if (!_datagrams.IsAddingCompleted) _datagrams.Add(datagram);
+        }
 
         public ClientConnection(lordetra.transport.ServerPool pool, Socket socket) : base(pool)
         {
@@ -35,7 +46,10 @@ namespace lordetra.transport.udp
             }
             try
             {
-                return _udp.Receive(buffer, offset, count, SocketFlags.None);
+                if (!_datagrams.TryTake(out byte[] datagram, System.Threading.Timeout.Infinite)) return 0;
+                var length = Math.Min(count, datagram.Length);
+                Buffer.BlockCopy(datagram, 0, buffer, offset, length);
+                return length;
             }
             catch (SocketException)
             {
@@ -54,7 +68,8 @@ namespace lordetra.transport.udp
             _disposed = true;
             _send.Dispose();
             _receive.Dispose();
-            _udp.Dispose();
+            // The socket belongs to the pool and serves every client.
+            _datagrams.CompleteAdding();
         }
 
         public override void Start()

@@ -24,7 +24,7 @@ namespace lordetra.transport.udp
         public override void Start()
         {
             _udp = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-            _udp.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.IpTimeToLive, true);
+            _udp.SetSocketOption(SocketOptionLevel.IP, SocketOptionName.IpTimeToLive, 128);
 
             _udp.Bind(_point);
 
@@ -45,6 +45,7 @@ namespace lordetra.transport.udp
             var guid = new byte[16];
             var address = point.Address.GetAddressBytes();
             Buffer.BlockCopy(address, 0, guid, 0, Math.Min(address.Length, 8));
+            Buffer.BlockCopy(BitConverter.GetBytes(point.Port), 0, guid, 8, 4);
             return new Guid(guid);
         }
 
@@ -60,11 +61,13 @@ namespace lordetra.transport.udp
 
                     Guid guid = ToGuid(rcp);
 
-                    ClientConnection cc;
-                    if (!_connections.ContainsKey(guid))
+                    // Each remote end point has one connection, which gets its datagrams from here.
+                    if (!_connections.TryGetValue(guid, out var cc))
                     {
                         cc = new ClientConnection(this, _udp);
+                        _connections.TryAdd(guid, cc);
                     }
+                    ((ClientConnection)cc).Push(_buffer, recbytes);
                 }
             }
         }
