@@ -44,18 +44,18 @@ namespace lordetra.workers
         }
 
         /// <summary>
-        /// Lazily splits the string at each character for which controller returns true; the
+        /// Lazily splits the string at each character for which isSeparator returns true; the
         /// separators are dropped. Adjacent separators produce empty pieces, and the final piece is
         /// always yielded. For example, "a,,b" with ',' gives "a", "", "b", and "" gives a single
         /// "".
         /// </summary>
-        public static IEnumerable<string> Split(string str, Func<char, bool> controller)
+        public static IEnumerable<string> Split(string str, Func<char, bool> isSeparator)
         {
             int nextPiece = 0;
 
             for (int c = 0; c < str.Length; c++)
             {
-                if (controller(str[c]))
+                if (isSeparator(str[c]))
                 {
                     yield return str.Substring(nextPiece, c - nextPiece);
                     nextPiece = c + 1;

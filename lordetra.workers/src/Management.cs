@@ -123,11 +123,11 @@ namespace lordetra.workers
         {
             var res = false;
 
-            if (RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Windows))
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
                 res = InstallWindows(service);
             }
-            else if (RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Linux))
+            else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
                 res = InstallLinux(service);
             }
@@ -142,11 +142,11 @@ namespace lordetra.workers
         {
             var res = false;
 
-            if (RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Windows))
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
                 res = DeleteWindows(name);
             }
-            else if (RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Linux))
+            else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
                 res = DeleteLinux(name);
             }
@@ -161,7 +161,7 @@ namespace lordetra.workers
         {
             var res = false;
 
-            if (RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Windows))
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
                 // sc query ServiceName
                 var args = new Dictionary<string, string>();
@@ -172,7 +172,7 @@ namespace lordetra.workers
 
                 res = ExecuteWin("sc.exe", args);
             }
-            else if (RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Linux))
+            else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
                 // Checks the unit file under the lower-cased name, as InstallLinux writes it.
                 res = File.Exists("/etc/systemd/system/" + name.ToLower() + ".service");
@@ -185,11 +185,11 @@ namespace lordetra.workers
         {
             var res = false;
 
-            if (RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Windows))
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
                 res = StartWindows(name);
             }
-            else if (RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Linux))
+            else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
                 res = StartLinux(name);
             }
@@ -201,11 +201,11 @@ namespace lordetra.workers
         {
             var res = false;
 
-            if (RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Windows))
+            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
             {
                 res = StopWindows(name);
             }
-            else if (RuntimeInformation.IsOSPlatform(System.Runtime.InteropServices.OSPlatform.Linux))
+            else if (RuntimeInformation.IsOSPlatform(OSPlatform.Linux))
             {
                 res = StopLinux(name);
             }
@@ -296,15 +296,13 @@ namespace lordetra.workers
 
             // sc create
             var args = new Dictionary<string, string>();
-            // Only the executable path is registered. Service.Arguments is not passed on Windows.
-            string execrun = service.Executable;
-
             args.Add("create", "");
             args.Add(service.Name, "");
             args.Add("type", "own");
             args.Add("start", "auto");
             args.Add("error", "normal");
-            args.Add("binPath", execrun);
+            // Only the executable path is registered. Service.Arguments is not passed on Windows.
+            args.Add("binPath", service.Executable);
 
             if (!string.IsNullOrEmpty(service.DisplayName))
             {
@@ -390,7 +388,7 @@ namespace lordetra.workers
             string srvfilepath = "/etc/systemd/system/" + servicefilename + ".service";
             // Runs as root and starts after the network target; restarted after a failure once
             // RestartSec has passed.
-            string description = string.Format(
+            string unit = string.Format(
                 "[Unit]\n" +
                 "Description={0}\n" +
                 "After=network.target\n" +
@@ -416,7 +414,7 @@ namespace lordetra.workers
 
                 // Writing under /etc/systemd/system needs root. Any exception here makes the
                 // install return false and is kept in LastException.
-                File.WriteAllText(srvfilepath, description, Encoding.UTF8);
+                File.WriteAllText(srvfilepath, unit, Encoding.UTF8);
 
                 // enable service
                 if (ExecuteLin("enable " + servicefilename))
