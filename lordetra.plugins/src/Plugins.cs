@@ -14,7 +14,7 @@ namespace lordetra.plugins
         public static List<object> FindPlugins(Type def, string prefix = "lordetra.")
         {
             List<object> result = new List<object>();
-            foreach (var item in AppDomain.CurrentDomain.GetAssemblies().Cast<Assembly>().Where(assi => assi.FullName.StartsWith(prefix)))
+            foreach (var item in AppDomain.CurrentDomain.GetAssemblies().Where(asm => asm.FullName.StartsWith(prefix)))
                 result.AddRange(FindPlugins(def, item));
             return result;
         }
@@ -22,7 +22,7 @@ namespace lordetra.plugins
         public static List<T> FindPlugins<T>(Func<Assembly, bool> selector)
         {
             List<T> result = new List<T>();
-            foreach (var item in AppDomain.CurrentDomain.GetAssemblies().Cast<Assembly>().Where(assi => selector.Invoke(assi)))
+            foreach (var item in AppDomain.CurrentDomain.GetAssemblies().Where(asm => selector.Invoke(asm)))
                 result.AddRange(FindPlugins<T>(item));
             return result;
         }
@@ -50,7 +50,7 @@ namespace lordetra.plugins
             {
                 foreach (var module in ass.GetModules())
                 {
-                    var lst = module.GetTypes().Cast<Type>().Where(tp => tp.IsSubclassOf(def));
+                    var lst = module.GetTypes().Where(tp => tp.IsSubclassOf(def));
                     foreach (var i in lst)
                         try
                         {
@@ -90,12 +90,12 @@ namespace lordetra.plugins
             List<Type> result = new List<Type>();
             foreach (var module in ass.GetModules())
             {
-                result.AddRange(module.GetTypes().Cast<Type>().Where(tp => tp.IsSubclassOf(def)).ToList());
+                result.AddRange(module.GetTypes().Where(tp => tp.IsSubclassOf(def)));
             }
             return result;
         }
 
-        private static string gethash(byte[] data)
+        private static string GetPublicKeyToken(byte[] data)
         {
             byte[] dest = new byte[8];
             using (System.Security.Cryptography.SHA1 sha = System.Security.Cryptography.SHA1.Create())
@@ -127,7 +127,7 @@ namespace lordetra.plugins
 
             if (bytes.Length > 8)
             {
-                return gethash(bytes);
+                return GetPublicKeyToken(bytes);
             }
             return null;
         }
@@ -173,7 +173,7 @@ namespace lordetra.plugins
 
         public static string GetAssemblyKey(string filename)
         {
-            bool isopend = true;
+            bool opened = true;
             string key = null;
             System.Reflection.PortableExecutable.PEReader pe = null;
             try
@@ -185,9 +185,9 @@ namespace lordetra.plugins
             }
             catch
             {
-                isopend = false;
+                opened = false;
             }
-            if (isopend)
+            if (opened)
                 if (pe.HasMetadata)
                 {
                     MetadataReader metadataReader = pe.GetMetadataReader();
@@ -206,7 +206,7 @@ namespace lordetra.plugins
                 path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path.Substring(2));
             if (Directory.Exists(path))
             {
-                string key_core = gethash(Assembly.GetCallingAssembly().GetName().GetPublicKey());
+                string key_core = GetPublicKeyToken(Assembly.GetCallingAssembly().GetName().GetPublicKey());
                 foreach (var file in Directory.GetFiles(path, filemask, SearchOption.AllDirectories))
                 {
                     System.Reflection.PortableExecutable.PEReader pe = null;
@@ -254,7 +254,7 @@ namespace lordetra.plugins
                                 {
                                     try
                                     {
-                                        var z = Assembly.LoadFile(file);
+                                        Assembly.LoadFile(file);
                                         res.Loaded.Add(file);
                                     }
                                     catch (Exception e)

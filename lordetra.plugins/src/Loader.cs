@@ -62,9 +62,8 @@ namespace lordetra.plugins
                 var key = assembly.ToLower();
                 var hash = _sha256.ComputeHash(Encoding.Default.GetBytes(key));
                 var result = new StringBuilder(hash.Length * 2);
-                foreach (var byteStr in hash)
-                    result.AppendFormat("{0:x2}", byteStr);
-                key = null;
+                foreach (var b in hash)
+                    result.AppendFormat("{0:x2}", b);
                 return result.ToString();
             }
             throw new Exception("Не задано имя сборки");
@@ -81,15 +80,15 @@ namespace lordetra.plugins
             {
                 lock (_sync)
                 {
-                    string _key = GetKey(name);
+                    string key = GetKey(name);
 
-                    if (_loaded.ContainsKey(_key)) return _loaded[_key];
+                    if (_loaded.ContainsKey(key)) return _loaded[key];
 
                     foreach (var item in Sources.OrderBy(s => s.Priority)
-                                                .Select(src => src.GetAssembly(_key, name))
-                                                .Where(ass => ass != null))
+                                                .Select(src => src.GetAssembly(key, name))
+                                                .Where(asm => asm != null))
                     {
-                        _loaded.Add(_key, item);
+                        _loaded.Add(key, item);
                         return item;
                     }
                 }

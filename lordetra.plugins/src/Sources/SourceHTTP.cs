@@ -51,8 +51,8 @@ namespace lordetra.plugins.Sources
             _localcache = new Dictionary<string, LoadedItem>();
             foreach (var item in Directory.GetFiles(CacheFolder, "*.dll", SearchOption.AllDirectories))
             {
-                var z = new LoadedItem(item);
-                _localcache[z.key] = z;
+                var loaded = new LoadedItem(item);
+                _localcache[loaded.key] = loaded;
             }
         }
 
