@@ -57,9 +57,9 @@ namespace lordetra.transport.udp
                 var recbytes = _udp.ReceiveFrom(_buffer, _buffer.Length, SocketFlags.None, ref remoteClient);
                 if (recbytes > 0)
                 {
-                    var rcp = (IPEndPoint)remoteClient;
+                    var remote = (IPEndPoint)remoteClient;
 
-                    Guid guid = ToGuid(rcp);
+                    Guid guid = ToGuid(remote);
 
                     // Each remote end point has one connection, which gets its datagrams from here.
                     if (!_connections.TryGetValue(guid, out var cc))

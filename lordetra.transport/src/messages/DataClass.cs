@@ -90,15 +90,14 @@ namespace lordetra.transport.messages
 			// the flag, 4 for the source size when compressed, then the body.
 			int size = 0;
 
-			var b_cn = Encoding.UTF8.GetBytes(ClassName);
+			var classname = Encoding.UTF8.GetBytes(ClassName);
 			size += 4;
-			size += b_cn.Length;
+			size += classname.Length;
 
 			// When the type had no base, BaseName is null and GetBytes on it throws.
-			var bcn = BaseName;
-			var b_bcn = Encoding.UTF8.GetBytes(bcn);
+			var basename = Encoding.UTF8.GetBytes(BaseName);
 			size += 4;
-			size += b_bcn.Length;
+			size += basename.Length;
 
 			size++;
 
@@ -111,8 +110,8 @@ namespace lordetra.transport.messages
 
 			using (var bin = new BinaryBuffer(data, 0))
 			{
-				bin.AddWithSize(b_cn);
-				bin.AddWithSize(b_bcn);
+				bin.AddWithSize(classname);
+				bin.AddWithSize(basename);
 				bin.Add(_compressed);
 				if (_compressed) bin.Add(_sourceSize);
 				bin.Add(_object);
@@ -129,8 +128,7 @@ namespace lordetra.transport.messages
 		public bool Is(Type type)
 		{
 			// Throws when the given type has no base type.
-			var b = type.BaseType.Name;
-			return type.Name == ClassName && b == BaseName;
+			return type.Name == ClassName && type.BaseType.Name == BaseName;
 		}
 
 		/// <summary>

@@ -31,7 +31,7 @@ namespace lordetra.transport
         private static double GetMaxBuffer()
         {
             double r = 16777216.0;
-            var os = System.Environment.OSVersion.Platform;
+            var os = Environment.OSVersion.Platform;
             if (os == PlatformID.Unix) r = 4194304;
             else if (os == PlatformID.MacOSX) r = 8388608;
             return r;
@@ -56,10 +56,10 @@ namespace lordetra.transport
 
             double p = (double)ping / 1000;
             // max = 0 falls back to the platform cap.
-            double MAX = max == 0 ? GetMaxBuffer() : max;
+            double limit = max == 0 ? GetMaxBuffer() : max;
             if (p == 0)
             {
-                TcpBufferSize = (int)MAX;
+                TcpBufferSize = (int)limit;
                 return;
             }
             
@@ -68,7 +68,7 @@ namespace lordetra.transport
             // 102 KiB.
             double speed = linkspeed * 1024.0 * 1024 / 8;
             double r = p * speed * 2.0 * 0.2;
-            if (r > MAX) r = MAX;
+            if (r > limit) r = limit;
             else if (r < 65 * 1024 + (512)) r = 65 * 1024 + (512); // минимум для 65K пакетов
             TcpBufferSize = (int)r;
         }
@@ -77,10 +77,10 @@ namespace lordetra.transport
         {
             // Output goes to the console only while a debugger is attached.
             if (!Debug) return;
-            var pr = Console.ForegroundColor;
+            var previous = Console.ForegroundColor;
             Console.ForegroundColor = color;
             Console.WriteLine($"[{DateTime.Now:yyyy.MM.dd HH:mm:ss.fff}] {message}");
-            Console.ForegroundColor = pr;
+            Console.ForegroundColor = previous;
         }
 
         internal static void Log(Exception ex) => log(ex.ToString(), ConsoleColor.Red);

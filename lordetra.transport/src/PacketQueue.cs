@@ -42,7 +42,7 @@ namespace lordetra.transport
             {
                 Thread t = new Thread(QueueParser)
                 {
-                    Name = $"packet_queue",
+                    Name = "packet_queue",
                     IsBackground = true,
                     Priority = ThreadPriority.BelowNormal
                 };
@@ -146,27 +146,27 @@ namespace lordetra.transport
                     {
                         // Starts at most one thread per queued packet, capped by _workers, and
                         // waits for the whole batch before starting the next.
-                        var th = new Thread[Math.Min(_workers, _tasks.Count)];
+                        var threads = new Thread[Math.Min(_workers, _tasks.Count)];
 
-                        if (th.Length > 0)
+                        if (threads.Length > 0)
                         {
-                            for (var i = 0; i < th.Length; i++)
-                                th[i] = new Thread(ThreadParser) {IsBackground = true, Name = $"coordinator_parser"};
+                            for (var i = 0; i < threads.Length; i++)
+                                threads[i] = new Thread(ThreadParser) {IsBackground = true, Name = "coordinator_parser"};
 
-                            foreach (var m in th)
-                                m.Start();
+                            foreach (var thread in threads)
+                                thread.Start();
 
-                            bool al;
+                            bool alive;
                             do
                             {
                                 Thread.Sleep(100);
-                                al = false;
+                                alive = false;
 
-                                foreach (var m in th)
+                                foreach (var thread in threads)
                                 {
-                                    if (m.IsAlive) al = true;
+                                    if (thread.IsAlive) alive = true;
                                 }
-                            } while (al);
+                            } while (alive);
                         }
                     }
                 }
@@ -175,7 +175,7 @@ namespace lordetra.transport
                     var wait = false;
                     // Seconds since tick zero; the dispatcher spins for about 1-2 s for new work
                     // before sleeping on _run, which avoids a wake-up for each burst.
-                    var st = DateTime.Now.Ticks / 10000000L;
+                    var st = DateTime.Now.Ticks / TimeSpan.TicksPerSecond;
                     do
                     {
                         if (_tasks.Count > 0)
@@ -183,7 +183,7 @@ namespace lordetra.transport
                             wait = true;
                             break;
                         }
-                    } while ((DateTime.Now.Ticks / 10000000L) - st <= 1);
+                    } while ((DateTime.Now.Ticks / TimeSpan.TicksPerSecond) - st <= 1);
 
                     if (!wait)
                     {

@@ -3,7 +3,7 @@ using lordetra.transport.messages;
 
 namespace lordetra.transport.proxy
 {
-    public class ClientServerProxy : lordetra.transport.proxy.Proxy
+    public class ClientServerProxy : Proxy
     {
         private IPCClient _client;
         private ServerPool _server;
@@ -23,7 +23,7 @@ namespace lordetra.transport.proxy
                 _server.InPacket -= _server_InPacket;
 
             _server = pool;
-            _server.InPacket += _server_InPacket; ;
+            _server.InPacket += _server_InPacket;
         }
 
         void Attach(IPCClient client)

@@ -9,7 +9,7 @@ namespace lordetra.transport.proxy
 	/// <summary>
 	/// Базовый класс прокси-сервера
 	/// </summary>
-	public abstract class Proxy : System.IDisposable
+	public abstract class Proxy : IDisposable
 	{
 		/// <summary>
 		/// Направления

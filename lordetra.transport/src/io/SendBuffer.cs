@@ -29,7 +29,7 @@ namespace lordetra.transport.io
 		/// <summary>
 		/// Глобальный размер буффера
 		/// </summary>
-		private int BUFFER_SIZE = 8192;
+		private int _buffersize = 8192;
 
 		/// <summary>
 		/// Делегат проталкивания данных
@@ -67,8 +67,8 @@ namespace lordetra.transport.io
 		{
 			_flusher = flusher;
 
-			BUFFER_SIZE = size;
-			_buffer = new byte[BUFFER_SIZE];
+			_buffersize = size;
+			_buffer = new byte[_buffersize];
 
 
 			_provider.KeySize = 128;
@@ -142,12 +142,12 @@ namespace lordetra.transport.io
 		{
 			// When a chunk overflows the buffer, whole 16-byte multiples are copied in and flushed
 			// until the rest fits.
-			if (_offset + data.Length > BUFFER_SIZE)
+			if (_offset + data.Length > _buffersize)
 			{
 				int count = data.Length;
-				while (count >= (BUFFER_SIZE - _offset))
+				while (count >= (_buffersize - _offset))
 				{
-					var part = ((BUFFER_SIZE - _offset) / 16) * 16;
+					var part = ((_buffersize - _offset) / 16) * 16;
 					if (part > 0)
 					{
 						Buffer.BlockCopy(data, data.Length - count, _buffer, _offset, part);
@@ -169,9 +169,9 @@ namespace lordetra.transport.io
 			{
 				Buffer.BlockCopy(data, 0, _buffer, _offset, data.Length);
 				_offset += data.Length;
-				// A buffer filled exactly is flushed at once, so _offset never reaches BUFFER_SIZE
+				// A buffer filled exactly is flushed at once, so _offset never reaches _buffersize
 				// on the next Add.
-				if (_offset == BUFFER_SIZE) FlushOverflow();
+				if (_offset == _buffersize) FlushOverflow();
 			}
 		}
 

@@ -152,7 +152,7 @@ namespace lordetra.transport.tcp
                     //если у нас не полный буфер данных - уменьшаем его
                     if (header.DataLength - position < buffer.Length)
                     {
-                        buffer = new byte[(int)header.DataLength - position];
+                        buffer = new byte[header.DataLength - position];
                     }
                     int result_len = 0;
                     try

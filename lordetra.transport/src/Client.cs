@@ -165,7 +165,6 @@ namespace lordetra.transport
         protected void OnDisconnect(Exception ex)
         {
             OnError(new IPCDisconnectException(ex));
-            return;
         }
 
         #endregion
@@ -195,7 +194,7 @@ namespace lordetra.transport
         /// </summary>
         protected long getIndex()
         {
-            var result = (long)0;
+            long result = 0;
             lock (_sync)
             {
                 _index = _index < long.MaxValue ? _index + 1 : 1;

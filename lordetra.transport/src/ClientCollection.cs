@@ -235,8 +235,7 @@ namespace lordetra.transport
         {
             if (Connections.Count > 0)
             {
-                var packet = new DataClass(obj);
-                SendOther(packet, exclude);
+                SendOther(new DataClass(obj), exclude);
 
             }
         }
@@ -266,7 +265,7 @@ namespace lordetra.transport
                         try
                         {
                             packet.Header.Index = 0;
-                            ((ITransport)client.Value).Send(packet);
+                            client.Value.Send(packet);
                         }
                         catch (Exception)
                         {

@@ -110,12 +110,12 @@ namespace lordetra.transport
 
         public void Send(object obj)
         {
-            Send((DataPacket)new DataClass(obj));
+            Send(new DataClass(obj));
         }
 
         public void SendToApp(object obj, string app)
         {
-            SendToApp((DataPacket)new DataClass(obj), app);
+            SendToApp(new DataClass(obj), app);
         }
 
         public void SendToApp(DataPacket obj, string app)
@@ -144,8 +144,7 @@ namespace lordetra.transport
         {
             if (_connections.Count > 0)
             {
-                var builder = new DataClass(obj);
-                SendOther((DataPacket)builder, exclude);
+                SendOther(new DataClass(obj), exclude);
             }
         }
 
@@ -156,8 +155,8 @@ namespace lordetra.transport
         {
             if (_connections.Count > 0)
             {
-                var bsid = packet.Header.PointID;
-                var bin = packet.Header.Index;
+                var pointid = packet.Header.PointID;
+                var index = packet.Header.Index;
                 //сюда иногда успевают добавляться новые подключения и крашат всё приложение
                 _sync.EnterReadLock();
                 foreach (var p in _connections)
@@ -170,15 +169,15 @@ namespace lordetra.transport
                             {
                                 packet.Header.PointID = Guid.Empty;
                                 packet.Header.Index = 0;
-                                ((ITransport)p.Value).Send(packet);
+                                p.Value.Send(packet);
                             }
                             catch { }
                         }
                     }
                 }
                 _sync.ExitReadLock();
-                packet.Header.PointID = bsid;
-                packet.Header.Index = bin;
+                packet.Header.PointID = pointid;
+                packet.Header.Index = index;
             }
         }
 
@@ -363,7 +362,7 @@ namespace lordetra.transport
             if (_connections.ContainsKey(id))
             {
                 _sync.EnterWriteLock();
-                _connections.TryRemove(id, out ClientConnection ng);
+                _connections.TryRemove(id, out _);
                 _sync.ExitWriteLock();
             } 
         }

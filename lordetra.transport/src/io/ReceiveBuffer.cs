@@ -40,12 +40,12 @@ namespace lordetra.transport.io
 		/// <summary>
 		/// Изначальный размер буфера
 		/// </summary>
-		private int BUFFER_SIZE_ORIGINAL;
+		private int _originalsize;
 
 		/// <summary>
 		/// Текущий размер буфера
 		/// </summary>
-		private int BUFFER_SIZE;
+		private int _buffersize;
 
 		/// <summary>
 		/// Серверный буфер
@@ -78,9 +78,9 @@ namespace lordetra.transport.io
 		{
 			// The buffer is never smaller than 1 MiB, whatever size was requested.
 			var length = Math.Max(size, 1048576);
-			BUFFER_SIZE = length;
-			BUFFER_SIZE_ORIGINAL = length;
-			_buffer = new byte[BUFFER_SIZE];
+			_buffersize = length;
+			_originalsize = length;
+			_buffer = new byte[_buffersize];
 			_reader = reader;
 
 			_provider.KeySize = 128;
@@ -136,7 +136,7 @@ namespace lordetra.transport.io
 			while (!_disposed)
 			{
 				// A reader that returns 0 ends the loop and disposes this object.
-				var count = _reader(_buffer, read, BUFFER_SIZE - read);
+				var count = _reader(_buffer, read, _buffersize - read);
 				if (count == 0) break;  //нет данных. Разрыв соединения
 
 				read += count;
@@ -159,13 +159,13 @@ namespace lordetra.transport.io
 							}
 							// Frames up to 50 MiB grow the buffer to fit. Larger frames end
 							// parsing.
-							if (packetsize > BUFFER_SIZE)
+							if (packetsize > _buffersize)
 							{
 								//размер пакета превышает внутренний буфер
 								if (packetsize <= 52428800 /* 50mb*/)
 								{
-									BUFFER_SIZE = packetsize;
-									Array.Resize(ref _buffer, BUFFER_SIZE);
+									_buffersize = packetsize;
+									Array.Resize(ref _buffer, _buffersize);
 								}
 								else
 								{
@@ -178,7 +178,7 @@ namespace lordetra.transport.io
 							offset += 4;    //и перезаписываем позицию начала пакета
 							// When the rest of the frame cannot fit after offset, unparsed bytes
 							// move to the front, so offset 0 has packetsize bytes free.
-							if (packetsize > (BUFFER_SIZE - offset))
+							if (packetsize > (_buffersize - offset))
 							{
 								//если пакет не влезает в хвост буфера, копируем необработанный остаток в начало и
 								//перезаписываем смещение
@@ -193,7 +193,7 @@ namespace lordetra.transport.io
 						{
 							//в буфере отсутствует достаточное место для записи размера пакета
 							//копируем необработанный остаток в начало
-							if (BUFFER_SIZE - offset < 4)
+							if (_buffersize - offset < 4)
 							{
 								var remaining = read - offset;
 								if (read - offset > 0)
@@ -235,11 +235,11 @@ namespace lordetra.transport.io
 
 						// The buffer shrinks back once it is more than 10% over its original size.
 						// Any bytes past that point are cut off.
-						if (BUFFER_SIZE > BUFFER_SIZE_ORIGINAL * 1.1)
+						if (_buffersize > _originalsize * 1.1)
 						{
 							//если внутренний буфер стал чересчур большим, то уменьшаем
-							BUFFER_SIZE = BUFFER_SIZE_ORIGINAL;
-							Array.Resize(ref _buffer, BUFFER_SIZE);
+							_buffersize = _originalsize;
+							Array.Resize(ref _buffer, _buffersize);
 						}
 
 						offset += packetsize;

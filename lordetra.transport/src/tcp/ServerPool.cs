@@ -10,7 +10,7 @@ namespace lordetra.transport.tcp
     {
         private bool _run = false;
         private IPEndPoint _point;
-        private TcpListener _listner;
+        private TcpListener _listener;
 
 
 
@@ -36,9 +36,9 @@ namespace lordetra.transport.tcp
         {
             // Before Start the size is kept for Start to apply.
             BufferSize = size;
-            if (_listner == null) return this;
-            _listner.Server.SendBufferSize = size;
-            _listner.Server.ReceiveBufferSize = size;
+            if (_listener == null) return this;
+            _listener.Server.SendBufferSize = size;
+            _listener.Server.ReceiveBufferSize = size;
             return this;
         }
 
@@ -65,11 +65,11 @@ namespace lordetra.transport.tcp
 
         public void Start(int backlog = 50)
         {
-            _listner = new TcpListener(_point);
-            _listner.ExclusiveAddressUse = true;
-            _listner.Server.ReceiveBufferSize = BufferSize;
-            _listner.Server.SendBufferSize = BufferSize;
-            _listner.Start(backlog);
+            _listener = new TcpListener(_point);
+            _listener.ExclusiveAddressUse = true;
+            _listener.Server.ReceiveBufferSize = BufferSize;
+            _listener.Server.SendBufferSize = BufferSize;
+            _listener.Start(backlog);
 
             var thr = new Thread(connectionloop) { IsBackground = true, Name = "server_tcp" };
             thr.Start();
@@ -83,7 +83,7 @@ namespace lordetra.transport.tcp
                 Socket client = null;
                 try
                 {
-                    client = _listner.AcceptSocket();
+                    client = _listener.AcceptSocket();
                 }
                 catch
                 {
@@ -100,7 +100,7 @@ namespace lordetra.transport.tcp
             ClientConnection cc = null;
             try
             {
-                cc = new ClientConnection(this, (Socket)client, (1024 * 1024), (1024 * 64));
+                cc = new ClientConnection(this, (Socket)client, 1024 * 1024, 1024 * 64);
             }
             catch (Exception er)
             {
@@ -144,10 +144,10 @@ namespace lordetra.transport.tcp
         public override void Stop()
         {
             _run = false;
-            if (_listner != null)
+            if (_listener != null)
             {
-                _listner.Stop();
-                _listner = null;
+                _listener.Stop();
+                _listener = null;
             }
         }
     }

@@ -71,10 +71,10 @@ namespace lordetra.transport.messages
 				{
 					try
 					{
-						var pi = Process.GetCurrentProcess();
-						pid = pi.Id;
-						path = pi?.MainModule?.FileName ?? "";
-						sessionid = pi.SessionId;
+						var process = Process.GetCurrentProcess();
+						pid = process.Id;
+						path = process?.MainModule?.FileName ?? "";
+						sessionid = process.SessionId;
 					}
 					catch { }
 				}
@@ -169,8 +169,8 @@ namespace lordetra.transport.messages
 		{
 			// A null settings object from the JSON gives a DataAuth whose Settings is null. Header
 			// is not set here.
-			var obj = JsonConvert.DeserializeObject<SwitchSettings>(Encoding.UTF8.GetString(data, offset, size));
-			return new DataAuth { Settings = obj };
+			var settings = JsonConvert.DeserializeObject<SwitchSettings>(Encoding.UTF8.GetString(data, offset, size));
+			return new DataAuth { Settings = settings };
 		}
 
 		/// <summary>
@@ -178,8 +178,8 @@ namespace lordetra.transport.messages
 		/// </summary>
 		public override byte[] GetData()
 		{
-			var obj = JsonConvert.SerializeObject(Settings);
-			return Encoding.UTF8.GetBytes(obj);
+			var json = JsonConvert.SerializeObject(Settings);
+			return Encoding.UTF8.GetBytes(json);
 		}
 	}
 

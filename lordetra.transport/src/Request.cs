@@ -61,13 +61,13 @@ namespace lordetra.transport
 
         public bool Is(Type type)
         {
-            if (Packet is DataClass d2) return d2.Is(type);
+            if (Packet is DataClass dc) return dc.Is(type);
             return false;
         }
 
         public bool Is(string basetype, string type)
         {
-            if (Packet is DataClass d2) return d2.Is(basetype, type);
+            if (Packet is DataClass dc) return dc.Is(basetype, type);
             return false;
         }
 
