@@ -81,7 +81,7 @@ namespace lordetra.installer.Tasks
                 break;
             default:
                 log.Success($"FW failed with code {error}");
-                throw new InstallNetrameworkException($"{_version} ({error})");
+                throw new InstallNetframeworkException($"{_version} ({error})");
             }
 
             path  = Utils.GetStorePath($"netframework_{_version}_rus.exe");

@@ -228,7 +228,7 @@ namespace lordetra.installer
             catch (Exception e)
             {
                 Log.Error(e);
-                throw new InstallBootsrapException("Программа установки устарела. Загрузите новую версию с официального сайта или локального репозитория.", e);
+                throw new InstallBootstrapException("Программа установки устарела. Загрузите новую версию с официального сайта или локального репозитория.", e);
             }
 
             Utils.ClearFolder(Utils.GetStorePath(""));

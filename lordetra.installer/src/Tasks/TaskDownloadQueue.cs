@@ -22,7 +22,7 @@ namespace lordetra.installer.Tasks {
 		public override void Run(Action<string?, int> progress) {
 			progress("Загрузка профиля приложения...", -1);
 			if(string.IsNullOrEmpty(Config.AppID)) {
-				throw new InstallBootsrapException("Не указан идентификатор приложения. Необходимо запускать программу установки загруженную с официального сайта или по ссылке предоставленную администратором.");
+				throw new InstallBootstrapException("Не указан идентификатор приложения. Необходимо запускать программу установки загруженную с официального сайта или по ссылке предоставленную администратором.");
 			}
 
 			using WebClient client = new WebClient();
@@ -33,8 +33,8 @@ namespace lordetra.installer.Tasks {
 
 			XmlElement? root = null;
 			try {
-				string json = client.DownloadString(Config.Bootstrap + "/deploy/" + Config.AppID + "/");
-				script.LoadXml(json);
+				string xml = client.DownloadString(Config.Bootstrap + "/deploy/" + Config.AppID + "/");
+				script.LoadXml(xml);
 				root = script["lordetra"];
 				if(root == null)
 					throw new Exception("Не верный формат профиля (root)");
@@ -45,7 +45,7 @@ namespace lordetra.installer.Tasks {
 				Config.Root = lordetra.deploy.Utils.GetPath(root["root"].InnerText);
 				Config.Script = script;
 			} catch(Exception ex) {
-				throw new InstallBootsrapException("Ошибка загрузки профиля приложения. Проверьте свое подключение к Интернет или доступность сервера развертывания в вашей сети.", ex);
+				throw new InstallBootstrapException("Ошибка загрузки профиля приложения. Проверьте свое подключение к Интернет или доступность сервера развертывания в вашей сети.", ex);
 			}
 
 			#region подготовка
@@ -93,10 +93,10 @@ namespace lordetra.installer.Tasks {
 									);
 								}
 							} catch(Exception ex) {
-								throw new InstallBootsrapException("Ошибка при обработке элемента [" + element.Name + "]: " + ex.Message, ex);
+								throw new InstallBootstrapException("Ошибка при обработке элемента [" + element.Name + "]: " + ex.Message, ex);
 							}
 						} else {
-							throw new InstallBootsrapException("Программа установки устарела и не может быть использована для установки и обновления приложений. Загрузите обновление с официального сайта. [" + element.Name + "]", null);
+							throw new InstallBootstrapException("Программа установки устарела и не может быть использована для установки и обновления приложений. Загрузите обновление с официального сайта. [" + element.Name + "]", null);
 						}
 					}
 				}

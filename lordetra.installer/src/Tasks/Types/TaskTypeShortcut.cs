@@ -1,15 +1,16 @@
 using System.Collections.Generic;
 using System.Xml;
+using lordetra.installer.Tasks;
 
 namespace lordetra.installer.Tasks.Types
 {
-    class TaskCPP : TaskType
+    class TaskTypeShortcut : TaskType
     {
-        public override string ID => "cpp";
+        public override string ID => "shortcut";
 
         public override List<InstallTask> Create(XmlElement element, string root)
         {
-            return new List<InstallTask>() { new TaskInstallCPP(element)  };
+            return new List<InstallTask>(){new TaskInstallShortcut(element)};
         }
     }
 }

@@ -56,8 +56,8 @@ namespace lordetra.installer.Tasks {
 
 			progress("Установка " + _title + "...", -1);
 
-			string outp = Utils.GetStorePath("logs\\dotnet_" + _version + ".txt");
-			int result = Utils.Execute(filename, "/install /quiet /norestart /log \"" + outp + "\"");
+			string logfile = Utils.GetStorePath("logs\\dotnet_" + _version + ".txt");
+			int result = Utils.Execute(filename, "/install /quiet /norestart /log \"" + logfile + "\"");
 
 			if(result != 0)
 				throw new InstallNetCoreException(_version);

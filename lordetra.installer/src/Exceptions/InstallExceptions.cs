@@ -7,14 +7,14 @@ namespace lordetra.installer.Exceptions {
 		}
 	}
 
-	class InstallBootsrapException: Exception {
-		public InstallBootsrapException() : base("Не найден ни один сервер развертывания. Укажите источник установки.") {
+	class InstallBootstrapException: Exception {
+		public InstallBootstrapException() : base("Не найден ни один сервер развертывания. Укажите источник установки.") {
 		}
 
-		public InstallBootsrapException(string message, Exception? inner) : base(message, inner) {
+		public InstallBootstrapException(string message, Exception? inner) : base(message, inner) {
 		}
 
-		public InstallBootsrapException(string message) : base(message) {
+		public InstallBootstrapException(string message) : base(message) {
 		}
 	}
 
@@ -33,8 +33,8 @@ namespace lordetra.installer.Exceptions {
 		}
 	}
 
-	class InstallNetrameworkException: Exception {
-		public InstallNetrameworkException(string version) : base("Ошибка установки .NET Framework " + version) {
+	class InstallNetframeworkException: Exception {
+		public InstallNetframeworkException(string version) : base("Ошибка установки .NET Framework " + version) {
 		}
 	}
 

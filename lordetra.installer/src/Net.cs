@@ -26,9 +26,9 @@ namespace lordetra.installer
 
 
             string size = "";
-            // Whole seconds: 10,000,000 ticks make one second.
-            long start = DateTime.Now.Ticks / 10000000;
-            long _downsize = 0;
+            // Whole seconds.
+            long start = DateTime.Now.Ticks / TimeSpan.TicksPerSecond;
+            long downsize = 0;
 
             if (File.Exists(destination))
             {
@@ -68,9 +68,9 @@ namespace lordetra.installer
                 if (size == "")
                     size = Utils.GetSize(args.TotalBytesToReceive);
 
-                _downsize = args.TotalBytesToReceive;
+                downsize = args.TotalBytesToReceive;
 
-                var end = DateTime.Now.Ticks / 10000000;
+                var end = DateTime.Now.Ticks / TimeSpan.TicksPerSecond;
                 var speed = "";
 
                 // Speed is in bits per second, for example 5,000,000 bytes over 4 s gives
@@ -118,7 +118,7 @@ namespace lordetra.installer
             if (result == null)
             {
                 // Adds the size the server reported, which can be -1 when the length is unknown.
-                SizeCounter.Append(_downsize);
+                SizeCounter.Append(downsize);
                 return true;
             }
 

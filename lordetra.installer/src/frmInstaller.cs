@@ -127,7 +127,7 @@ public class frmInstaller : Form
         if (total > 0)
         {
             prgMain.Style = ProgressBarStyle.Continuous;
-            prgMain.Value = (int) ((float) progress / (float) total * 100.0f);
+            prgMain.Value = (int) ((float) progress / total * 100.0f);
         }
     }
 

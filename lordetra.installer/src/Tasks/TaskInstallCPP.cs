@@ -46,8 +46,8 @@ namespace lordetra.installer.Tasks {
 
 			progress("Установка " + Title + "...", -1);
 
-			string outp = Utils.GetStorePath("logs\\" + target + ".txt");
-			int result = Utils.Execute(filename, "/install /quiet /norestart /log \"" + outp + "\"");
+			string logfile = Utils.GetStorePath("logs\\" + target + ".txt");
+			int result = Utils.Execute(filename, "/install /quiet /norestart /log \"" + logfile + "\"");
 			if(result != 0)
 				throw new InstallCPPException(Title);
 		}

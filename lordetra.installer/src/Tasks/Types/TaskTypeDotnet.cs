@@ -3,7 +3,7 @@ using System.Xml;
 
 namespace lordetra.installer.Tasks.Types
 {
-    class TaskDotnet : TaskType
+    class TaskTypeDotnet : TaskType
     {
         public override string ID => "dotnet";
 

@@ -4,7 +4,7 @@ using lordetra.installer.Tasks;
 
 namespace lordetra.installer.Tasks.Types
 {
-    class TaskReboot : TaskType
+    class TaskTypeReboot : TaskType
     {
         public override string ID => "reboot";
 

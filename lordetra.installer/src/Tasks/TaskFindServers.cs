@@ -62,7 +62,7 @@ namespace lordetra.installer.Tasks {
 			}
 
 			if(sources.Count == 0) {
-				throw new InstallBootsrapException();
+				throw new InstallBootstrapException();
 			}
 
 			if(sources.Count == 1) {
@@ -78,7 +78,7 @@ namespace lordetra.installer.Tasks {
 			});
 
 			if(result == null) {
-				throw new InstallBootsrapException();
+				throw new InstallBootstrapException();
 			}
 
 			Config.Bootstrap = result.EntryPoint;

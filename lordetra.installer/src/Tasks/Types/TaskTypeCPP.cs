@@ -1,16 +1,15 @@
 using System.Collections.Generic;
 using System.Xml;
-using lordetra.installer.Tasks;
 
 namespace lordetra.installer.Tasks.Types
 {
-    class TaskShortcut : TaskType
+    class TaskTypeCPP : TaskType
     {
-        public override string ID => "shortcut";
+        public override string ID => "cpp";
 
         public override List<InstallTask> Create(XmlElement element, string root)
         {
-            return new List<InstallTask>(){new TaskInstallShortcut(element)};
+            return new List<InstallTask>() { new TaskInstallCPP(element)  };
         }
     }
 }

@@ -23,12 +23,12 @@ namespace lordetra.installer.Tasks {
 			return res;
 		}
 
-		private static string Quote(string value) {
+		private static string StripQuotes(string value) {
 			return value.Replace("\"", "");
 		}
 
 		private static string Plain(string value) {
-			return Quote(value).Replace(" ", "");
+			return StripQuotes(value).Replace(" ", "");
 		}
 
 		public override void Run(Action<string, int> progress) {
@@ -47,12 +47,12 @@ namespace lordetra.installer.Tasks {
 				args.Add("firewall");
 				args.Add("delete");
 				args.Add("rule");
-				args.Add("name=\"" + Quote(_element["title"].InnerText) + "\"");
+				args.Add("name=\"" + StripQuotes(_element["title"].InnerText) + "\"");
 
 				start.Arguments = GetArgs(args);
-				using(Process where = Process.Start(start)) {
-					string stdout = where.StandardOutput.ReadToEnd();
-					where.WaitForExit();
+				using(Process process = Process.Start(start)) {
+					process.StandardOutput.ReadToEnd();
+					process.WaitForExit();
 				}
 
 				args.Clear();
@@ -60,13 +60,13 @@ namespace lordetra.installer.Tasks {
 				args.Add("firewall");
 				args.Add("add");
 				args.Add("rule");
-				args.Add("name=\"" + Quote(_element["title"].InnerText) + "\"");
+				args.Add("name=\"" + StripQuotes(_element["title"].InnerText) + "\"");
 				args.Add("dir=" + (_element["direction"].InnerText == "1" ? "in" : "out"));
 				args.Add("action=allow");
 
 				if(_element["app"] != null) {
 					string app = lordetra.deploy.Utils.GetPath(_element["app"].InnerText).TrimEnd('\\');
-					args.Add("program= \"" + Quote(app) + "\"");
+					args.Add("program= \"" + StripQuotes(app) + "\"");
 				}
 				if(_element["ports"] != null) {
 					args.Add("localport=" + Plain(_element["ports"].InnerText));
@@ -76,9 +76,9 @@ namespace lordetra.installer.Tasks {
 				}
 
 				start.Arguments = GetArgs(args);
-				using(Process where1 = Process.Start(start)) {
-					string stdout1 = where1.StandardOutput.ReadToEnd();
-					where1.WaitForExit();
+				using(Process process = Process.Start(start)) {
+					process.StandardOutput.ReadToEnd();
+					process.WaitForExit();
 				}
 			}
 		}

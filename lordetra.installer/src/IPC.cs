@@ -83,10 +83,10 @@ namespace lordetra.installer
 
         private static void InstallationQueue_Complete()
         {
-            var com = new UpdateInstallationComplete();
-            com.AppID = Config.AppID;
+            var complete = new UpdateInstallationComplete();
+            complete.AppID = Config.AppID;
 
-            Send(com);
+            Send(complete);
         }
 
         private static void InstallationQueue_TotalProgress(int total, int pos)

@@ -51,14 +51,14 @@ namespace lordetra.installer {
 		}
 
 		public static void ClearFolder(string path) {
-			DirectoryInfo directoryRecursion = new DirectoryInfo(path);
-			foreach(FileInfo file in directoryRecursion.GetFiles()) {
+			DirectoryInfo directory = new DirectoryInfo(path);
+			foreach(FileInfo file in directory.GetFiles()) {
 				try {
 					file.Delete();
 				} catch {
 				}
 			}
-			foreach(DirectoryInfo folder in directoryRecursion.GetDirectories()) {
+			foreach(DirectoryInfo folder in directory.GetDirectories()) {
 				try {
 					folder.Delete(true);
 				} catch {

@@ -1,6 +1,7 @@
 using lordetra.installer.Exceptions;
 using lordetra.installer.Tasks;
 using lordetra.services;
+using lordetra.services.Logs;
 
 namespace lordetra.installer {
 	static class Program {
@@ -85,7 +86,7 @@ namespace lordetra.installer {
 		}
 
 		private static void ParseArgs(string[]? args) {
-			lordetra.services.Logs.LoggerScope logger = new lordetra.services.Logs.LoggerScope("args");
+			LoggerScope logger = new LoggerScope("args");
 
 			logger.Info("Parsing command line");
 			for(int i = 0; i < args.Length; i++) {
@@ -124,7 +125,7 @@ namespace lordetra.installer {
 											Config.Bootstrap = uri;
 										}
 									} catch(Exception ex) {
-										logger.Error($"Filed to get AppID from {args[i + 1]}");
+										logger.Error($"Failed to get AppID from {args[i + 1]}");
 										logger.Error(ex);
 									}
 								} else {

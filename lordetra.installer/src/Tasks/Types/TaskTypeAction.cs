@@ -4,7 +4,7 @@ using lordetra.installer.Tasks;
 
 namespace lordetra.installer.Tasks.Types
 {
-    class TaskAction : TaskType
+    class TaskTypeAction : TaskType
     {
         public override string ID => "action";
 

@@ -37,10 +37,9 @@ namespace lordetra.installer.Tasks {
 		}
 
 		private void GrantAccess(string fullPath) {
-			string dir = fullPath;
-			log.Success("Swith ACL to: " + dir);
+			log.Success("Switch ACL to: " + fullPath);
 
-			FileInfo dInfo = new FileInfo(dir);
+			FileInfo dInfo = new FileInfo(fullPath);
 			var fSecurity = dInfo.GetAccessControl();
 			fSecurity.AddAccessRule(new FileSystemAccessRule(
 						new SecurityIdentifier(WellKnownSidType.BuiltinUsersSid, null),
