@@ -33,8 +33,8 @@ namespace lordetra.point.ui.settings
 					_topics = new Dictionary<string, SettingsTopic>();
 					// Two plugins with the same ID make Dictionary.Add throw, and _topics stays
 					// partly filled without another scan.
-					foreach (SettingsTopic plan in Plugins.FindPlugins<SettingsTopic>("lordetra"))
-						_topics.Add(plan.ID, plan);
+					foreach (SettingsTopic topic in Plugins.FindPlugins<SettingsTopic>("lordetra"))
+						_topics.Add(topic.ID, topic);
 				}
 				return _topics;
 			}

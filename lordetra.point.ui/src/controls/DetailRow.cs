@@ -133,7 +133,7 @@ namespace lordetra.point.ui.controls
                 // Runs on a thread-pool timer thread (and once from InitService), so the refresh is
                 // marshalled to the UI thread. If the service does not exist (Windows error 1060), the
                 // controller and timer are dropped, and the next refresh hides the status icon.
-                UI.Invoke(new Action(RefreshServiceStatus));
+                UI.Invoke(RefreshServiceStatus);
             }
             catch (InvalidOperationException ex) when ((ex.InnerException as System.ComponentModel.Win32Exception)?.NativeErrorCode == 1060)
             {
@@ -143,7 +143,7 @@ namespace lordetra.point.ui.controls
                 _checktimer?.Dispose();
                 _checktimer = null;
 
-                UI.Invoke(new Action(RefreshServiceStatus));
+                UI.Invoke(RefreshServiceStatus);
             }
         }
 
@@ -269,7 +269,7 @@ namespace lordetra.point.ui.controls
 
         internal void Do(UpdateInstallationBegin req)
         {
-            UI.Invoke(new Action(() =>
+            UI.Invoke(() =>
             {
                 lblVersion.Text = "Подготовка к установке...";
                 lnkTitle.Enabled = false;
@@ -278,12 +278,12 @@ namespace lordetra.point.ui.controls
                 // Grows the row to show the bar. At designer sizes this is 51 + 6 + 5 = 62 instead
                 // of 60.
                 this.Height = prgValue.Bounds.Bottom + 5;
-            }));
+            });
         }
 
         internal void Do(UpdateInstallationComplete req)
         {
-            UI.Invoke(new Action(() =>
+            UI.Invoke(() =>
             {
                 lnkTitle.Enabled = true;
                 btnMenu.Enabled = true;
@@ -292,12 +292,12 @@ namespace lordetra.point.ui.controls
                 lblVersion.Text = "Установка завершена...";
                 // Restores the collapsed height set in the constructor.
                 this.Height = 60;
-            }));
+            });
         }
 
         internal void Do(UpdateInstallationMarquee req)
         {
-            UI.Invoke(new Action(() =>
+            UI.Invoke(() =>
             {
                 // Swaps between the determinate and marquee bars only when the visible one differs
                 // from the request.
@@ -311,30 +311,30 @@ namespace lordetra.point.ui.controls
                     prgValue.Visible = true;
                     prgMarq.Visible = false;
                 }
-            }));
+            });
         }
 
         internal void Do(UpdateInstallationProgress req)
         {
-            UI.Invoke(new Action(() =>
+            UI.Invoke(() =>
             {
                 if (!string.IsNullOrEmpty(req.Title))
                     lblVersion.Text = req.Title;
-            }));
+            });
         }
 
         internal void Do(UpdateInstallationTask req)
         {
-            UI.Invoke(new Action(() =>
+            UI.Invoke(() =>
             {
                 if (!string.IsNullOrEmpty(req.Title))
                     lblVersion.Text = req.Title;
-            }));
+            });
         }
 
         internal void Do(UpdateInstallationTotalProgress req)
         {
-            UI.Invoke(new Action(() =>
+            UI.Invoke(() =>
             {
                 if (!prgValue.Visible)
                 {
@@ -350,7 +350,7 @@ namespace lordetra.point.ui.controls
 
                 if (this.prgValue.Position != req.Position && req.Position <= this.prgValue.Properties.Maximum) 
                     this.prgValue.Position = req.Position;
-            }));
+            });
         }
 
         internal void Do(UpdateInstallationCancelable req)

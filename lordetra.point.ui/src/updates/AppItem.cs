@@ -107,7 +107,7 @@ namespace lordetra.point.ui.updates
 			//отступы и позиция иконки
 			int indent = (e.Bounds.Height - (logo?.Height ?? 0)) / 2;
 			// Text starts after the logo plus the same margin on both sides of it.
-			int xx = e.Bounds.Left + indent + (logo?.Width ?? 0) + indent;
+			int textLeft = e.Bounds.Left + indent + (logo?.Width ?? 0) + indent;
 			int top = e.Bounds.Top + indent;
 			
 			// The logo's x is the margin from the cell's left edge; the rendered bitmap is released after drawing.
@@ -121,10 +121,10 @@ namespace lordetra.point.ui.updates
 			top = e.Bounds.Top + (int)((e.Bounds.Height / 2) - ((titleSz.Height + versionSz.Height) / 2));
 
 			//писать название приложения
-			g.DrawString(Title, _title, Brushes.DimGray, xx, top + 2);
+			g.DrawString(Title, _title, Brushes.DimGray, textLeft, top + 2);
 
 			//писать версию приложения
-			g.DrawString(Version, _version, Brushes.Gray, xx, top + titleSz.Height - 2);
+			g.DrawString(Version, _version, Brushes.Gray, textLeft, top + titleSz.Height - 2);
 			
 			// Returning true reports the cell as drawn by this item.
 			return true;

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Windows.Forms;
 using lordetra.transport.coordinator;
 using lordetra.updates.shared.updates;
@@ -15,7 +16,7 @@ namespace lordetra.point.ui.controls
         /// Rows keyed by app ID, reused across refreshes so live installation state survives a list
         /// change. Entries are only added here; Clear runs only on dispose.
         /// </summary>
-        private System.Collections.Generic.Dictionary<string, DetailRow> _items = new System.Collections.Generic.Dictionary<string, DetailRow>();
+        private Dictionary<string, DetailRow> _items = new Dictionary<string, DetailRow>();
         public ToolsMainList()
         {
             InitializeComponent();
@@ -104,46 +105,46 @@ namespace lordetra.point.ui.controls
         private void DumpApps()
         {
             // Only toolbar items get a row.
-            foreach (var i in UpdateServices.Items.Values)
+            foreach (var app in UpdateServices.Items.Values)
             {
-                if (i.Toolbar)
+                if (app.Toolbar)
                 {
                     // An existing row is updated in place and moved between groups when its
                     // Installed state flips.
-                    if (_items.ContainsKey(i.ID))
+                    if (_items.ContainsKey(app.ID))
                     {
-                        var w = _items[i.ID];
-                        w.SetApp(i);
-                        if (i.Installed != null && w.Parent == grpAvailable)
+                        var row = _items[app.ID];
+                        row.SetApp(app);
+                        if (app.Installed != null && row.Parent == grpAvailable)
                         {
-                            grpAvailable.Controls.Remove(w);
-                            grpInstalled.Controls.Add(w);
+                            grpAvailable.Controls.Remove(row);
+                            grpInstalled.Controls.Add(row);
                             // With DockStyle.Top, the control at the front of the z-order docks
                             // last, so the moved row lands at the bottom of its new group.
-                            w.BringToFront();
+                            row.BringToFront();
                         }
-                        if (i.Installed == null && w.Parent == grpInstalled)
+                        if (app.Installed == null && row.Parent == grpInstalled)
                         {
-                            grpInstalled.Controls.Remove(w);
-                            grpAvailable.Controls.Add(w);
-                            w.BringToFront();
+                            grpInstalled.Controls.Remove(row);
+                            grpAvailable.Controls.Add(row);
+                            row.BringToFront();
                         }
                     }
                     else
                     {
                         // Top docking stacks the rows vertically inside the auto-sized group.
-                        var w = new DetailRow() { Dock = DockStyle.Top };
-                        w.SetApp(i);
-                        _items.Add(i.ID, w);
-                        if (i.Installed != null)
+                        var row = new DetailRow() { Dock = DockStyle.Top };
+                        row.SetApp(app);
+                        _items.Add(app.ID, row);
+                        if (app.Installed != null)
                         {
-                            grpInstalled.Controls.Add(w);
-                            w.BringToFront();
+                            grpInstalled.Controls.Add(row);
+                            row.BringToFront();
                         }
                         else
                         {
-                            grpAvailable.Controls.Add(w);
-                            w.BringToFront();
+                            grpAvailable.Controls.Add(row);
+                            row.BringToFront();
                         }
                     }
                 }

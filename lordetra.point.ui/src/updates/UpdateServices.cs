@@ -39,24 +39,24 @@ namespace lordetra.point.ui.updates
 		/// <param name="packet">Данные</param>
 		static void OnUpdateApps(ITransport source, DataClass packet)
 		{
-			UpdateApps upd = packet.Deserialize<UpdateApps>();
-			foreach(UpdateApp x in upd.Apps.Values)
+			UpdateApps update = packet.Deserialize<UpdateApps>();
+			foreach(UpdateApp item in update.Apps.Values)
 			{
 				// Updates the existing instance in place so references held elsewhere see new
 				// data; the ID itself is never reassigned.
-				if(Items.ContainsKey(x.ID))
+				if(Items.ContainsKey(item.ID))
 				{
-					UpdateApp app = Items[x.ID];
-					app.CDN = x.CDN;
-					app.Logo = x.Logo;
-					app.Version = x.Version;
-					app.Title = x.Title;
-					app.Installed = x.Installed;
-					app.MainFile = x.MainFile;
-					app.Toolbar = x.Toolbar;
+					UpdateApp app = Items[item.ID];
+					app.CDN = item.CDN;
+					app.Logo = item.Logo;
+					app.Version = item.Version;
+					app.Title = item.Title;
+					app.Installed = item.Installed;
+					app.MainFile = item.MainFile;
+					app.Toolbar = item.Toolbar;
 				}
 				else
-					Items.Add(x.ID, x);
+					Items.Add(item.ID, item);
 			}
 
 			// Raised once per packet, even when the packet carried no apps.
@@ -71,8 +71,8 @@ namespace lordetra.point.ui.updates
 		{
 			List<IDetailedItem> list = new List<IDetailedItem>();
 			// Builds fresh AppItem wrappers on every call, parsing each logo again.
-			foreach(UpdateApp x in Items.Values)
-				list.Add(new AppItem(x));
+			foreach(UpdateApp item in Items.Values)
+				list.Add(new AppItem(item));
 			return list;
 		}
 
